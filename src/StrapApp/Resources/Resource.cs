@@ -1,0 +1,9 @@
+using _Microsoft.Android.Resource.Designer;
+
+namespace ValleBex
+{
+    public class Resource : ResourceConstant
+    {
+        public Resource() { }
+    }
+}

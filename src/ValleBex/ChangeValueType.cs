@@ -1,0 +1,7 @@
+namespace ValleBex;
+
+public enum ChangeValueType
+{
+    Weight,
+    Volume
+}

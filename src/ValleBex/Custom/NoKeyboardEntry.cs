@@ -1,0 +1,10 @@
+namespace ValleBex.Custom
+{
+    public class NoKeyboardEntry : Entry
+    {
+        public NoKeyboardEntry()
+        {
+
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace ValleBex;
+
+public enum DLScanType
+{
+    Lookup,
+    Receive,
+    Return,
+    Damage,
+    RunningScan
+}

@@ -1,0 +1,3 @@
+namespace ValleBex.Helper;
+
+public enum FileType { IMG, SIG }

@@ -1,0 +1,86 @@
+using ValleBex.Model;
+using ValleBex.Data;
+using Newtonsoft.Json;
+using System.Net;
+using Microsoft.Maui.Networking;
+using Microsoft.Maui.Storage;
+
+namespace ValleBex.Helper;
+
+public static class UserHelper
+{
+    public static bool SignIn(string username, string password)
+    {
+        if (Microsoft.Maui.Networking.Connectivity.NetworkAccess == NetworkAccess.None)
+        {
+            throw new NoNetworkException();
+        }
+
+        password = TELVIDEXHelper.Hash(password);
+
+        var client = new RestSharp.RestClient(ApiModel.URI);
+        var request = new RestSharp.RestRequest("User/SignIn?username=" + username + "&password=" + password, RestSharp.Method.Get);
+        var response = client.Execute(request);
+
+        if (response.StatusCode == HttpStatusCode.OK)
+        {
+            GenerateAndSaveBasicAuthHeader(username, password);
+
+            var mailUser = JsonConvert.DeserializeObject<User>(response.Content);
+
+            Settings.LoggedIn = true;
+            Settings.IsChauffeur = mailUser.Title != "Lager";
+            Settings.LicenseID = mailUser.LicenseID;
+            Preferences.Set("username",username);
+            Settings.UserID = mailUser.ID;
+            Settings.Username = username;
+            Settings.Password = password;
+
+            return true;
+        }
+
+        return false;
+    }
+
+    public static bool ConfirmWarehouseAdmin(string username, string password)
+    {
+        if (Microsoft.Maui.Networking.Connectivity.NetworkAccess == NetworkAccess.None)
+        {
+            throw new NoNetworkException();
+        }
+
+        if (password.Length < 5)
+        {
+            return false;
+        }
+
+        password = TELVIDEXHelper.Hash(password);
+
+        var client = new RestSharp.RestClient(ApiModel.URI);
+        var request = new RestSharp.RestRequest("User/SignIn?username=" + username + "&password=" + password, RestSharp.Method.Get);
+        var response = client.Execute(request);
+
+        if (response.StatusCode == HttpStatusCode.OK)
+        {
+            var mailUser = JsonConvert.DeserializeObject<User>(response.Content);
+
+            if (mailUser.Title == "Lager")
+            {
+                return true;
+            }
+        }
+
+        return false;
+    }
+
+    private static void GenerateAndSaveBasicAuthHeader(string username, string password)
+    {
+        var byteString = System.Text.Encoding.GetEncoding("ISO-8859-1")
+                     .GetBytes(username + ":" + password);
+
+        var base64String = System.Convert.ToBase64String(byteString);
+
+        var basicAuthHeader = "Basic " + base64String;
+        Settings.BasicAuthHeader = basicAuthHeader;
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+using Microsoft.Maui.ApplicationModel;
+using Microsoft.Maui.ApplicationModel.Communication;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Devices;
+using Microsoft.Maui.Storage;
+using Microsoft.Maui.Graphics;
+using Microsoft.Maui.Media;
+using Microsoft.Maui.Networking;
+
+namespace FitnessIn12Weeks.Helpers
+{
+    public static class ReminderHelper
+    {
+        public static void SetReminder(string title, string description,int routeId, DateTime time)
+        {
+        }
+    }
+
+}

@@ -1,0 +1,7 @@
+using RestSharp;
+namespace ValleBex.Interfaces;
+
+public interface IRestClientFactory
+{
+    RestClient CreateClient();
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace ValleBex.Model
+{
+    public class EventSelectedEventargs : EventArgs
+    {
+        public EventSelectedEventargs(DeliveryStatusModel selectedEvent)
+        {
+        }
+    }
+}

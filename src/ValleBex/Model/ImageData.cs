@@ -1,0 +1,7 @@
+namespace ValleBex.Model
+{
+    public class ImageData
+    {
+        public string path { get; set; }
+    }
+}

@@ -1,0 +1,6 @@
+namespace ValleBex.Model;
+
+public enum MapSetting
+{
+    Google, Apple
+}

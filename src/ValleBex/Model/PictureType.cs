@@ -1,0 +1,6 @@
+namespace ValleBex.Model;
+
+public enum PictureType
+{
+    None, Photo, Signature
+}

@@ -1,0 +1,9 @@
+namespace ValleBex.Model
+{
+    public class User
+    {
+        public int ID { get; set; }
+        public short LicenseID { get; set; }
+        public string Title { get; set; }
+    }
+}
