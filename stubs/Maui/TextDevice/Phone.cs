@@ -1,0 +1,88 @@
+// Stand-in of the phone that MAUI runs on: its state (network, position, storage, permissions), the UI thread and
+// the questions it puts to its user. The Essentials and plug-in stand-ins read it; the text device (TextPhone) sets it.
+using System.Runtime.CompilerServices;
+using Microsoft.Maui.Controls;
+
+[assembly: InternalsVisibleTo("Plugins")]
+[assembly: InternalsVisibleTo("ValleBex.Tests")]
+
+namespace Microsoft.Maui.TextDevice;
+
+/// <summary>A question that waits for the user: an alert, an action sheet, a prompt, a camera or gallery picture.</summary>
+internal sealed class Question
+{
+	public string Kind { get; init; }
+	public string Text { get; init; }
+	public string[] Options { get; init; } = Array.Empty<string>();
+	public TaskCompletionSource<string> Answer { get; } = new(TaskCreationOptions.RunContinuationsAsynchronously);
+}
+
+/// <summary>A view that the device's `camera` command reads a barcode into (ZXing's CameraBarcodeReaderView).</summary>
+internal interface ICameraView
+{
+	bool IsDetecting { get; }
+	void Detect(string barcode);
+}
+
+/// <summary>A view that the device's `draw` command draws on and Screenshot paints (the toolkit's DrawingView).</summary>
+internal interface IDrawingSurface
+{
+	void AddLine(IReadOnlyList<Microsoft.Maui.Graphics.PointF> points);
+	IEnumerable<IReadOnlyList<Microsoft.Maui.Graphics.PointF>> LinePoints { get; }
+}
+
+internal static class Phone
+{
+	/// <summary>Where Preferences, SecureStorage and the cache live (--data).</summary>
+	public static string DataDirectory { get; set; } = Path.Combine(Path.GetTempPath(), "vallebex-phone");
+
+	public static bool NetworkOn { get; private set; } = true;
+	public static event Action NetworkChanged;
+
+	public static void SetNetwork(bool on)
+	{
+		if (NetworkOn == on)
+			return;
+		NetworkOn = on;
+		NetworkChanged?.Invoke();
+	}
+
+	/// <summary>The phone's position (Copenhagen unless --location or `location` says otherwise).</summary>
+	public static double Latitude { get; set; } = 55.6761;
+	public static double Longitude { get; set; } = 12.5683;
+
+	/// <summary>Permission names (as Permissions' classes are named: LocationWhenInUse, Camera, ...) that the user denies.</summary>
+	public static HashSet<string> DeniedPermissions { get; } = new(StringComparer.OrdinalIgnoreCase);
+
+	public static TextWriter Out { get; set; } = Console.Out;
+
+	public static void Print(string line) => Out.WriteLine(line);
+
+	/// <summary>The UI thread's context; work posted before the device runs runs at once.</summary>
+	public static SynchronizationContext UI { get; set; }
+
+	public static void Post(Action action)
+	{
+		if (UI == null)
+			action();
+		else
+			UI.Post(_ => action(), null);
+	}
+
+	/// <summary>Questions that wait for an answer, oldest first; the device shows the first.</summary>
+	public static List<Question> Questions { get; } = new();
+
+	public static Task<string> Ask(string kind, string text, params string[] options)
+	{
+		var q = new Question { Kind = kind, Text = text, Options = options };
+		lock (Questions)
+			Questions.Add(q);
+		return q.Answer.Task;
+	}
+
+	/// <summary>Popups shown over the page (Mopups), the top one last.</summary>
+	public static List<Page> Popups { get; } = new();
+
+	/// <summary>Local notifications that wait for their time.</summary>
+	public static List<(DateTime At, string Text)> Notifications { get; } = new();
+}
