@@ -37,7 +37,7 @@ public partial class PausePage : ContentPage
 
     }
 
-    private void SlLength_ValueChanged(object? sender, ValueChangedEventArgs e)
+    private void SlLength_ValueChanged(object? sender, Microsoft.Maui.Controls.ValueChangedEventArgs e)
     {
         CalculatePauseLength();
     }

@@ -3,13 +3,8 @@ using ValleBex.Helper;
 using ValleBex.Model;
 using ValleBex.Data;
 using Mopups.Services;
-using ValleBex.Translations;
-using ValleBex.Data.BugLogs;
-using ValleBex.Data.UserSetting;
 using ZXing;
-using ValleBex.Servcie;
 using System.Linq;
-using ValleBex.CustomControl;
 using Microsoft.Maui.Controls.PlatformConfiguration;
 using Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific;
 
@@ -40,6 +35,7 @@ public partial class RouteOverviewPage : ContentPage
         this.response = response;
         On<iOS>().SetUseSafeArea(true);
         lblVersion.Text = $"Version {VersionTracking.CurrentVersion}";
+        RouteListView.RefreshCommand = new Command(async () => await RouteListView_Refreshing());
     }
 
     protected async override void OnAppearing()

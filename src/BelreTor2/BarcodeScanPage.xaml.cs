@@ -6,7 +6,6 @@ using System.Reflection;
 using System.Threading;
 using ValleBex.Data;
 using ValleBex.Model;
-using CommunityToolkit.Maui.Core.Extensions;
 using Microsoft.Maui.Controls;
 using Mopups.Pages;
 using Mopups.Services;

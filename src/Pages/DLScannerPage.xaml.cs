@@ -1,5 +1,4 @@
 using ValleBex.Helper;
-using CommunityToolkit.Maui.Core.Primitives;
 using System;
 using Microsoft.Maui.Storage;
 using Plugin.Maui.Audio;

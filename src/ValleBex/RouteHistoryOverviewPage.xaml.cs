@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.Messaging;
 using ValleBex.Helper;
 using ValleBex.Model;
-using Microsoft.Maui.Platform;
 using Page = Microsoft.Maui.Controls.Page;
 
 namespace ValleBex;

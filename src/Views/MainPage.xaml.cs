@@ -1,5 +1,4 @@
 using ValleBex.Data;
-using ValleBex.Data.Context;
 using ValleBex.Helper;
 using ValleBex.Model;
 using Microsoft.Maui.ApplicationModel;
@@ -20,6 +19,16 @@ namespace ValleBex
 			InitializeComponent();
 
       Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
+      MessagingCenter.Subscribe<App>(this, "LogOut", async (sender) =>
+      {
+        if (await DisplayAlert("Log af?", "Er du sikker på at du vil logge af?", "OK", "Annullér"))
+        {
+          Settings.LoggedIn = false;
+          Settings.BasicAuthHeader = string.Empty;
+          SecureStorage.RemoveAll();
+          await Navigation.PopToRootAsync();
+        }
+      });
     }
 
     protected override async void OnAppearing()
@@ -67,7 +76,7 @@ namespace ValleBex
       if (Connectivity.NetworkAccess == NetworkAccess.Internet)
       {
         App.HasInternet = true;
-        await Navigation.PushModalAsync(new NetworkStatus(), true);
+        await Navigation.PushModalAsync(new StatusModal(), true);
         foreach (var delivery in App.FailedPackages.ToList())
         {
           try

@@ -92,6 +92,7 @@ public partial class RouteDetailsPage : ContentPage
         }
 
         await BindRouteData();
+        await GetPause();
     }
 
     async Task BindRouteData()

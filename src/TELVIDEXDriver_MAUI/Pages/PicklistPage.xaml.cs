@@ -1,7 +1,6 @@
 using ValleBex.Model;
 using ValleBex.Helper;
 using System.Collections.ObjectModel;
-using Mopups.PreBuilt;
 using Mopups.Services;
 using Microsoft.Maui.Storage;
 using ValleBex.Data;

@@ -231,6 +231,15 @@ public partial class DeliveryCompletionPage : ContentPage
 
                 try
                 {
+                    if (string.IsNullOrEmpty(App.CurrentDeliveryDataPackage.Latitude) || string.IsNullOrEmpty(App.CurrentDeliveryDataPackage.Longitude))
+                    {
+                        var location = await Geolocation.GetLastKnownLocationAsync();
+                        if (location != null)
+                        {
+                            App.CurrentDeliveryDataPackage.Latitude = location.Latitude.ToString();
+                            App.CurrentDeliveryDataPackage.Longitude = location.Longitude.ToString();
+                        }
+                    }
                     var codeOK = App.CurrentDeliveryDataPackage.SelectedEvent.ID.ToString();
                     if(codeOK == "20")//Skal tjekke hvis der er defekte, hvis der registreres med event 20.
                     {

@@ -1,7 +1,5 @@
-using ValleBex.Gui.UserControls;
 using ValleBex.Helper;
 using ValleBex.Model;
-using CommunityToolkit.Maui.Alerts;
 using Microsoft.Maui.Controls.PlatformConfiguration;
 using Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific;
 using Microsoft.Maui.Devices.Sensors;
@@ -34,6 +32,7 @@ namespace ValleBex
             App.CurrentDeliveryDataPackage = new DeliveryDataPackage(route);
             App.CurrentDeliveryDataPackage.ScannedBarcodes = RouteHelper.GetColli(App.CurrentDeliveryDataPackage.RouteStop);
             BindingContext = App.CurrentDeliveryDataPackage.RouteStop;
+            xOpenGmapsBtn.Clicked += XOpenGmapsBtn_Clicked;
         }
 
         protected override async void OnAppearing()
@@ -58,7 +57,6 @@ namespace ValleBex
                 SetInstruksColor(App.CurrentDeliveryDataPackage.RouteStop.InstrukstypeID);
             }
 
-            xOpenGmapsBtn.Clicked += XOpenGmapsBtn_Clicked;
             DisplayDeliveryInfo();
         }
 

@@ -1,6 +1,5 @@
 using ValleBex.Data;
 using ValleBex.Model;
-using Caching;
 using Newtonsoft.Json;
 using RestSharp;
 

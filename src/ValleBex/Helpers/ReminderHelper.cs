@@ -1,12 +1,12 @@
 using System;
 using Microsoft.Maui.ApplicationModel;
-using Microsoft.Maui.ApplicationModel.Communication;
 using Microsoft.Maui.Controls;
 using Microsoft.Maui.Devices;
 using Microsoft.Maui.Storage;
 using Microsoft.Maui.Graphics;
 using Microsoft.Maui.Media;
 using Microsoft.Maui.Networking;
+using Plugin.LocalNotification;
 
 namespace FitnessIn12Weeks.Helpers
 {
@@ -14,6 +14,13 @@ namespace FitnessIn12Weeks.Helpers
     {
         public static void SetReminder(string title, string description,int routeId, DateTime time)
         {
+            LocalNotificationCenter.Current.Show(new NotificationRequest
+            {
+                NotificationId = routeId,
+                Title = title,
+                Description = description,
+                Schedule = new NotificationRequestSchedule { NotifyTime = time }
+            });
         }
     }
 

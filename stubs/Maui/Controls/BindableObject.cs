@@ -393,6 +393,9 @@ public class Element : BindableObject
 				c.BindingContextHasChanged();
 	}
 
+	/// <summary>The x:Name that the XAML gave it (the text device shows it and finds it by it).</summary>
+	internal string Name { get; set; }
+
 	/// <summary>Names of the XAML (or template copy) whose root this element is.</summary>
 	internal Dictionary<string, object> NameScope { get; set; }
 

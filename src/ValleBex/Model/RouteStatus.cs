@@ -1,0 +1,6 @@
+namespace ValleBex.Model;
+
+public enum RouteStatus
+{
+    AFSLUT = 5
+}
