@@ -1,0 +1,43 @@
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Maui.TextDevice;
+using ValleBex.Model;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ValleBex.Tests;
+
+/// <summary>The stand-in server in-process on 127.0.0.1, and the app from MauiProgram on the text device with a
+/// fresh data folder, driven by the device's commands.</summary>
+public sealed class PhoneRun : IAsyncDisposable
+{
+	readonly WebApplication server;
+	readonly string data = Directory.CreateTempSubdirectory("vallebex-test").FullName;
+
+	PhoneRun(WebApplication server) { this.server = server; }
+
+	public Api.State State => Api.Server.StateOf(server);
+
+	public static async Task<PhoneRun> StartAsync()
+	{
+		var server = Api.Server.Create(new[] { "--urls", "http://127.0.0.1:0" });
+		await server.StartAsync();
+		ApiModel.URI = Api.Server.BaseUrl(server) + "/api/";
+		return new PhoneRun(server);
+	}
+
+	/// <summary>Starts the app, runs the commands (and answers) to their end, and gives the device's transcript.</summary>
+	public string Run(params string[] commands)
+	{
+		var output = new StringWriter();
+		var code = new TextPhone(new StringReader(string.Join("\n", commands)), output, data).Run(MauiProgram.CreateMauiApp());
+		Assert.True(code == 0, output.ToString());
+		return output.ToString();
+	}
+
+	public async ValueTask DisposeAsync()
+	{
+		await server.StopAsync();
+		await server.DisposeAsync();
+	}
+}
