@@ -23,7 +23,7 @@ public partial class PausePage : ContentPage
         ShowSaveButton = false;
         this.BindingContext = this;
 
-        Page page = this;
+        Microsoft.Maui.Controls.Page page = this;
         page.On<iOS>().SetUseSafeArea(true);
     }
 

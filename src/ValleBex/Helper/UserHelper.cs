@@ -1,6 +1,7 @@
 using ValleBex.Model;
 using ValleBex.Data;
 using Newtonsoft.Json;
+using RestSharp;
 using System.Net;
 using Microsoft.Maui.Networking;
 using Microsoft.Maui.Storage;

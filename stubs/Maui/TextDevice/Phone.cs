@@ -77,12 +77,42 @@ internal static class Phone
 		var q = new Question { Kind = kind, Text = text, Options = options };
 		lock (Questions)
 			Questions.Add(q);
+		Wake?.Invoke();
 		return q.Answer.Task;
 	}
+
+	/// <summary>Wakes the device's loop when something arrives from another thread (a question).</summary>
+	internal static Action Wake { get; set; }
+
+	/// <summary>The phone's clock: real time, moved on by the device's `wait` beyond what it really waited.</summary>
+	public static DateTime Now => DateTime.Now + Skipped;
+	internal static TimeSpan Skipped { get; set; }
 
 	/// <summary>Popups shown over the page (Mopups), the top one last.</summary>
 	public static List<Page> Popups { get; } = new();
 
 	/// <summary>Local notifications that wait for their time.</summary>
 	public static List<(DateTime At, string Text)> Notifications { get; } = new();
+
+	/// <summary>Raised when the device starts an app afresh (on a phone, a new process): stand-ins clear their static
+	/// state there (event subscribers of the last run's pages, the focus, ...).</summary>
+	internal static event Action Restarting;
+
+	/// <summary>A fresh phone: what the device does before each run.</summary>
+	internal static void Reset(string dataDirectory, double? latitude, double? longitude, TextWriter output)
+	{
+		Restarting?.Invoke();
+		DataDirectory = dataDirectory;
+		NetworkOn = true;
+		Latitude = latitude ?? 55.6761;
+		Longitude = longitude ?? 12.5683;
+		DeniedPermissions.Clear();
+		Out = output;
+		lock (Questions)
+			Questions.Clear();
+		Popups.Clear();
+		lock (Notifications)
+			Notifications.Clear();
+		Skipped = TimeSpan.Zero;
+	}
 }
