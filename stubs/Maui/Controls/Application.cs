@@ -102,6 +102,8 @@ public static class MessagingCenter
 
 	static readonly List<Subscription> subscriptions = new();
 
+	static MessagingCenter() => Phone.Restarting += subscriptions.Clear;
+
 	public static void Send<TSender>(TSender sender, string message) where TSender : class
 		=> Deliver(sender, message, typeof(TSender), null, null);
 

@@ -47,6 +47,8 @@ public class VisualElement : NavigableElement, IAnimatable
 	/// <summary>The element that has the focus (the device's `scan` types into it).</summary>
 	internal static VisualElement FocusedElement { get; private set; }
 
+	static VisualElement() => Microsoft.Maui.TextDevice.Phone.Restarting += () => FocusedElement = null;
+
 	public bool IsFocused { get => Get<bool>(); private set => Set(value); }
 
 	public event EventHandler<FocusEventArgs> Focused;

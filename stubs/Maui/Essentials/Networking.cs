@@ -23,6 +23,7 @@ public static class Connectivity
 {
 	static Connectivity()
 	{
+		Phone.Restarting += () => ConnectivityChanged = null;
 		Phone.NetworkChanged += () =>
 		{
 			var args = new ConnectivityChangedEventArgs(NetworkAccess);

@@ -58,7 +58,8 @@ internal static class Phone
 
 	public static void Print(string line) => Out.WriteLine(line);
 
-	/// <summary>The UI thread's context; work posted before the device runs runs at once.</summary>
+	/// <summary>The UI thread's context; work posted before the device first runs runs at once, work that an ended run
+	/// still posts is never run.</summary>
 	public static SynchronizationContext UI { get; set; }
 
 	public static void Post(Action action)

@@ -64,7 +64,7 @@ public sealed partial class TextPhone
 			for (var i = 0; i < items.Count; i++)
 			{
 				var texts = Visible(items[i]).Select(Value).Where(v => v != null);
-				text.Append("  [").Append(i).Append("] ").Append(string.Join(" | ", texts)).Append('\n');
+				text.Append(("  [" + i + "] " + string.Join(" | ", texts)).TrimEnd()).Append('\n');
 			}
 			return;
 		}
@@ -92,7 +92,7 @@ public sealed partial class TextPhone
 			case Label l:
 				return string.IsNullOrEmpty(l.Text) ? null : Quote(l.Text);
 			case Button b:
-				return Quote(b.Text ?? "");
+				return Quote(b.Text ?? "") + (b.ImageSource is FileImageSource icon && string.IsNullOrEmpty(b.Text) ? $" ({icon.File})" : "");
 			case InputView input:
 				var shown = input is Entry { IsPassword: true } ? new string('*', input.Text?.Length ?? 0) : input.Text ?? "";
 				return Quote(shown)

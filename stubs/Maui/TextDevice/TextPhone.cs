@@ -84,8 +84,8 @@ public sealed partial class TextPhone
 		}
 		finally
 		{
+			// Phone.UI stays this context: what the ended app still posts is never run
 			Phone.Wake = null;
-			Phone.UI = null;
 			SynchronizationContext.SetSynchronizationContext(previous);
 			output.Flush();
 		}
@@ -123,7 +123,7 @@ public sealed partial class TextPhone
 			}
 			if (ui.Operations > 0)
 			{
-				if (ui.WaitForWork(BusyTimeout))
+				if (ui.WaitFor(() => ui.Operations == 0 || NextQuestion() != null, BusyTimeout))
 					continue;
 				Print($"!! the app stayed busy for {BusyTimeout.TotalSeconds} s");
 				return 1;
@@ -132,7 +132,7 @@ public sealed partial class TextPhone
 			{
 				if (DateTime.UtcNow < waitUntil)
 				{
-					ui.WaitForWork(waitUntil - DateTime.UtcNow);
+					ui.WaitFor(() => NextQuestion() != null, waitUntil - DateTime.UtcNow);
 					continue;
 				}
 				Phone.Skipped += waitSkip;
@@ -193,7 +193,7 @@ public sealed partial class TextPhone
 			var (ok, answer) = Choose(q, line);
 			if (!ok)
 			{
-				Print($"! answer one of: {string.Join(", ", options)}");
+				Print(q.Kind is "camera" or "gallery" ? $"! no such picture file: {line}" : $"! answer one of: {string.Join(", ", options)}");
 				continue;
 			}
 			lock (Phone.Questions)

@@ -8,7 +8,6 @@ internal sealed class UiContext : SynchronizationContext
 	readonly Queue<(SendOrPostCallback Callback, object State)> queue = new();
 	readonly Thread thread = Thread.CurrentThread;
 	int operations;
-	int wakes;
 
 	/// <summary>Async void methods that have started and not yet finished.</summary>
 	public int Operations => Volatile.Read(ref operations);
@@ -54,19 +53,11 @@ internal sealed class UiContext : SynchronizationContext
 		Wake();
 	}
 
-	/// <summary>Wakes a WaitForWork (a question arrived, an operation ended).</summary>
+	/// <summary>Wakes a WaitFor to check again (a question arrived, an operation ended).</summary>
 	public void Wake()
 	{
 		lock (gate)
-		{
-			wakes++;
 			Monitor.PulseAll(gate);
-		}
-	}
-
-	public bool HasWork
-	{
-		get { lock (gate) return queue.Count > 0; }
 	}
 
 	/// <summary>Runs the oldest posted work; false when none waits. What it throws escapes: the app crashed.</summary>
@@ -83,14 +74,14 @@ internal sealed class UiContext : SynchronizationContext
 		return true;
 	}
 
-	/// <summary>Blocks until work is posted or something wakes the device; false when the time ran out first.</summary>
-	public bool WaitForWork(TimeSpan timeout)
+	/// <summary>Blocks until work is posted or ready() holds (checked again whenever Wake is called); false when the
+	/// time ran out first.</summary>
+	public bool WaitFor(Func<bool> ready, TimeSpan timeout)
 	{
 		var until = DateTime.UtcNow + timeout;
 		lock (gate)
 		{
-			var seen = wakes;
-			while (queue.Count == 0 && wakes == seen)
+			while (queue.Count == 0 && !ready())
 			{
 				var left = until - DateTime.UtcNow;
 				if (left <= TimeSpan.Zero)
