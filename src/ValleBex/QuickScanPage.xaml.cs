@@ -119,6 +119,7 @@ public partial class QuickScanPage : ContentPage
                 lblColli.Text = string.Empty;
                 lblWeight.Text = string.Empty;
                 lblVolume.Text = string.Empty;
+                scanDamagedButton.IsVisible = false;
             });
         }
 

@@ -270,7 +270,7 @@ namespace ValleBex
 
     private void Handle_LogonClicked(object sender, EventArgs e)
     {
-      if(xUsernameEntry.Text != null && xPasswordEntry.Text != null)
+      if(!string.IsNullOrEmpty(xUsernameEntry.Text) && !string.IsNullOrEmpty(xPasswordEntry.Text))
       {
         xLoginButton.IsEnabled = false;
         Login(xUsernameEntry.Text.Trim(), xPasswordEntry.Text.Trim());

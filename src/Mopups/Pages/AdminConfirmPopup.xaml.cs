@@ -37,7 +37,7 @@ namespace ValleBex
 
         private async void btnConfirm_Clicked(object sender, EventArgs e)
         {
-            if (UserHelper.ConfirmWarehouseAdmin((txtLogin.Text ?? string.Empty).Trim(), txtPassword.Text))
+            if (UserHelper.ConfirmWarehouseAdmin((txtLogin.Text ?? string.Empty).Trim(), txtPassword.Text ?? string.Empty))
             {
                 OnAdminConfirm(new PluklisteEventArgs(_plukliste, (txtLogin.Text ?? string.Empty).Trim()));
                 await MopupService.Instance.PopAsync();

@@ -238,8 +238,14 @@ namespace ValleBex
             }
             else
             {
-                var comments = await RouteHelper.GetComments(_route);
-                xComments.Text = $"Beskeder fra kontoret " + $"({comments.Count()})";
+                try
+                {
+                    var comments = await RouteHelper.GetComments(_route);
+                    xComments.Text = $"Beskeder fra kontoret " + $"({comments.Count()})";
+                }
+                catch (NoNetworkException)
+                {
+                }
                 xComments.BackgroundColor = Color.FromHex("#00536A");
             }
 

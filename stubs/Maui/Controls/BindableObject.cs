@@ -190,7 +190,10 @@ public abstract class BindableObject : INotifyPropertyChanged
 			this.binding = binding;
 			this.clr = clr;
 			this.attachedProperty = attachedProperty;
+			initial = clr?.GetValue(target);
 		}
+
+		readonly object initial;
 
 		string Path => string.IsNullOrEmpty(binding.Path) ? "." : binding.Path;
 
@@ -204,6 +207,10 @@ public abstract class BindableObject : INotifyPropertyChanged
 				observed = npc;
 				npc.PropertyChanged += SourceChanged;
 			}
+			// as MAUI: the target's default when the path does not resolve (no source, or no such member)
+			if (last != null && (owner == null || owner.GetType().GetProperty(last, BindingFlags.Public | BindingFlags.Instance) == null
+				&& owner.GetType().GetField(last, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance) == null))
+				value = clr != null ? initial : attachedProperty.DefaultValue;
 			Write(value);
 		}
 

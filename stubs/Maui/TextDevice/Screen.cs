@@ -153,6 +153,7 @@ public sealed partial class TextPhone
 		Label l => l.Text,
 		Button b => b.Text,
 		InputView i => string.IsNullOrEmpty(i.Text) ? i.Placeholder : i.Text,
+		Image { Source: not null } image => image.Source is FileImageSource f ? f.File : "(picture)",
 		_ => null,
 	};
 

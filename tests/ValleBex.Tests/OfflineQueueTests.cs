@@ -1,0 +1,77 @@
+using SkiaSharp;
+using Xunit;
+
+namespace ValleBex.Tests;
+
+/// <summary>Job 14: a delivery completed without network waits in App.FailedPackages; MainPage sends it when the
+/// network returns. kurt delivers stop 1 of today's route 5001 (packages P100101, P100102) as "Leveret" with a
+/// signature.</summary>
+public class OfflineQueueTests
+{
+	static string[] DeliverOffline(params string[] damage) =>
+		new[] { "type xUsernameEntry kurt", "type xPasswordEntry kurt123", "tap xLoginButton",
+			"item RouteListView 0", "tap \"Jens Jensen\"", "tap btnCompleteDelivery",
+			"tap scanBarcode", "scan P100101", "scan P100102" }
+		.Concat(damage)
+		.Concat(new[] { "back", "tap selectEvent", "item eventList 0", "back",
+			"tap getSignature", "Ja", "draw MainSignaturePad 10,10 50,50 90,20", "type txtPrintedSignature Jens", "back",
+			"network off", "tap btnComplete", "ok" })
+		.ToArray();
+
+	static async Task<PhoneRun> StartAsync()
+	{
+		var run = await PhoneRun.StartAsync();
+		run.State.Route(5001).LaveringsStatus = 5;
+		return run;
+	}
+
+	[Fact]
+	public async Task A_delivery_completed_offline_is_sent_when_the_network_returns_and_leaves_the_queue()
+	{
+		await using var run = await StartAsync();
+
+		var screen = run.Run(DeliverOffline().Append("network on").Append("show").ToArray());
+
+		var s = run.State;
+		Assert.Equal(new[] { "P100101", "P100102" }, s.StatusLog.Where(e => e.StatusId == 20).Select(e => e.PackageId).OrderBy(id => id));
+		var signature = Assert.Single(s.Uploads);
+		Assert.Equal("D1001", signature.DeliveryId);
+		Assert.All(s.StatusLog, e => Assert.Equal(signature.Url, e.Url));
+		Assert.Empty(App.FailedPackages);
+		Assert.StartsWith("== DeliveryPage", screen[screen.LastIndexOf("== ", StringComparison.Ordinal)..]);
+	}
+
+	[Fact]
+	public async Task Without_network_the_delivery_waits_in_the_queue_and_nothing_reaches_the_server()
+	{
+		await using var run = await StartAsync();
+
+		run.Run(DeliverOffline());
+
+		var queued = Assert.Single(App.FailedPackages);
+		Assert.Equal("D1001", queued.RouteStop.DeliveryID);
+		Assert.Empty(run.State.StatusLog);
+		Assert.Empty(run.State.Uploads);
+	}
+
+	[Fact]
+	public async Task A_queued_delivery_with_a_damaged_package_sends_80_for_it_and_19_for_the_others()
+	{
+		await using var run = await StartAsync();
+		var photo = Path.Combine(Directory.CreateTempSubdirectory("vallebex-photo").FullName, "defekt.jpg");
+		using (var bitmap = new SKBitmap(64, 48))
+		{
+			bitmap.Erase(SKColors.SaddleBrown);
+			using var jpeg = bitmap.Encode(SKEncodedImageFormat.Jpeg, 80);
+			File.WriteAllBytes(photo, jpeg.ToArray());
+		}
+
+		run.Run(DeliverOffline("tap \"P100101\"", "Emb. defekt", photo).Append("network on").ToArray());
+
+		var log = run.State.StatusLog;
+		Assert.All(log.Where(e => e.PackageId == "P100101"), e => Assert.Equal(80, e.StatusId));
+		Assert.Contains(log, e => e.PackageId == "P100101" && run.State.Uploads.Any(u => u.Url == e.Url && u.ImageType == "IMG"));
+		Assert.Equal(19, Assert.Single(log, e => e.PackageId == "P100102").StatusId);
+		Assert.Empty(App.FailedPackages);
+	}
+}
