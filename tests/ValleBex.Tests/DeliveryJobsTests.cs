@@ -1,5 +1,4 @@
 using System.Text.RegularExpressions;
-using SkiaSharp;
 using Xunit;
 
 namespace ValleBex.Tests;
@@ -26,16 +25,6 @@ public class DeliveryJobsTests
 	static string[] Pick(string photo) => new[] { "tap takePictures", "tap btnPickPhoto", photo, "tap btnGoBack" };
 
 	/// <summary>A small real JPEG in the test's temp folder, as the camera or gallery answers with a picture file.</summary>
-	static string Photo()
-	{
-		var path = Path.Combine(Directory.CreateTempSubdirectory("vallebex-photo").FullName, "foto.jpg");
-		using var bitmap = new SKBitmap(64, 48);
-		bitmap.Erase(SKColors.Orange);
-		using var data = bitmap.Encode(SKEncodedImageFormat.Jpeg, 80);
-		File.WriteAllBytes(path, data.ToArray());
-		return path;
-	}
-
 	static string After(string screen, string marker) => screen[screen.LastIndexOf(marker)..];
 
 	List<(string Package, int Status)> Statuses(PhoneRun run)
@@ -121,7 +110,7 @@ public class DeliveryJobsTests
 		await using var run = await Start();
 
 		run.Run(Open("Peter Nielsen", new[] { "tap btnCompleteDelivery" }.Concat(Event(0))
-			.Concat(new[] { "tap scanBarcode", "scan P100301", "scan P100303", "tap \"P100301\"", "Emb. defekt", Photo(), "tap btnGoBack", "ok" })
+			.Concat(new[] { "tap scanBarcode", "scan P100301", "scan P100303", "tap \"P100301\"", "Emb. defekt", PhoneRun.Picture(), "tap btnGoBack", "ok" })
 			.Concat(Sign("Peter")).Concat(new[] { "tap btnComplete", "ok" }).ToArray()));
 
 		Assert.Equal(new[] { ("P100301", 80), ("P100301", 19), ("P100303", 19) }, Statuses(run));
@@ -136,7 +125,7 @@ public class DeliveryJobsTests
 	public async Task Udfoer_refuses_what_the_event_requires_and_lacks_photos_by_count_comment_and_barcode()
 	{
 		await using var run = await Start();
-		var photo = Photo();
+		var photo = PhoneRun.Picture();
 
 		// "Ikke hjemme": a photo, a comment, and a scanned barcode (gallery pictures carry no position)
 		var screen = run.Run(Open("Hanne Sørensen", new[] { "tap btnCompleteDelivery" }.Concat(Event(2))

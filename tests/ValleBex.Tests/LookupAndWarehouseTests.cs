@@ -1,4 +1,3 @@
-using SkiaSharp;
 using Xunit;
 
 namespace ValleBex.Tests;
@@ -32,7 +31,7 @@ public class LookupAndWarehouseTests
 		var screen = run.Run([.. Login("kurt"), "tap btnQuickScan", "scan P110201",
 			"tap lblWeight", "type txtValue tolv", "tap btnSave", "ok", "type txtValue 12", "tap btnSave",
 			"tap lblVolume", "type txtValue 2", "tap btnSave",
-			"tap scanDamagedButton", Jpeg(), "tap txtBarcode", "scan UKENDT"]);
+			"tap scanDamagedButton", PhoneRun.Picture(), "tap txtBarcode", "scan UKENDT"]);
 
 		var found = After(screen, "scan P110201");
 		foreach (var label in new[] { "lblRouteRef: \"Rute 12 Holbæk\"", "lblStopNo: \"2\"", $"lblDeliveryDate: \"{Day(1)}\"",
@@ -55,7 +54,7 @@ public class LookupAndWarehouseTests
 	public async Task Warehouse_scans_look_up_return_send_under_way_and_damage_check_the_hub_and_remeasure()
 	{
 		await using var run = await PhoneRun.StartAsync();
-		var photo = Jpeg();
+		var photo = PhoneRun.Picture();
 
 		var screen = run.Run([.. Login("lager"),
 			"tap btnLookUp", "tap txtBarcode", "scan P100101", "scan P200101", "ok", "scan UKENDT", "tap \"Tilbage\"",
@@ -114,13 +113,4 @@ public class LookupAndWarehouseTests
 	static string Day(int days) => DateTime.Today.AddDays(days).ToString("dd.MM.yyyy");
 
 	/// <summary>A small real JPEG for the camera.</summary>
-	static string Jpeg()
-	{
-		var path = Path.Combine(Directory.CreateTempSubdirectory("vallebex-photo").FullName, "pakke.jpg");
-		using var bitmap = new SKBitmap(40, 30);
-		bitmap.Erase(SKColors.SaddleBrown);
-		using var data = bitmap.Encode(SKEncodedImageFormat.Jpeg, 80);
-		File.WriteAllBytes(path, data.ToArray());
-		return path;
-	}
 }

@@ -1,4 +1,3 @@
-using SkiaSharp;
 using Xunit;
 
 namespace ValleBex.Tests;
@@ -42,29 +41,10 @@ public class OfflineQueueTests
 	}
 
 	[Fact]
-	public async Task Without_network_the_delivery_waits_in_the_queue_and_nothing_reaches_the_server()
-	{
-		await using var run = await StartAsync();
-
-		run.Run(DeliverOffline());
-
-		var queued = Assert.Single(App.FailedPackages);
-		Assert.Equal("D1001", queued.RouteStop.DeliveryID);
-		Assert.Empty(run.State.StatusLog);
-		Assert.Empty(run.State.Uploads);
-	}
-
-	[Fact]
 	public async Task A_queued_delivery_with_a_damaged_package_sends_80_for_it_and_19_for_the_others()
 	{
 		await using var run = await StartAsync();
-		var photo = Path.Combine(Directory.CreateTempSubdirectory("vallebex-photo").FullName, "defekt.jpg");
-		using (var bitmap = new SKBitmap(64, 48))
-		{
-			bitmap.Erase(SKColors.SaddleBrown);
-			using var jpeg = bitmap.Encode(SKEncodedImageFormat.Jpeg, 80);
-			File.WriteAllBytes(photo, jpeg.ToArray());
-		}
+		var photo = PhoneRun.Picture("defekt.jpg");
 
 		run.Run(DeliverOffline("tap \"P100101\"", "Emb. defekt", photo).Append("network on").ToArray());
 

@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Maui.TextDevice;
+using SkiaSharp;
 using ValleBex.Model;
 using Xunit;
 
@@ -33,6 +34,17 @@ public sealed class PhoneRun : IAsyncDisposable
 		var code = new TextPhone(new StringReader(string.Join("\n", commands)), output, data).Run(MauiProgram.CreateMauiApp());
 		Assert.True(code == 0, output.ToString());
 		return output.ToString();
+	}
+
+	/// <summary>A small JPEG in a fresh temp folder: the path that the camera or gallery question is answered with.</summary>
+	public static string Picture(string name = "foto.jpg")
+	{
+		var path = Path.Combine(Directory.CreateTempSubdirectory("vallebex-photo").FullName, name);
+		using var bitmap = new SKBitmap(64, 48);
+		bitmap.Erase(SKColors.SaddleBrown);
+		using var data = bitmap.Encode(SKEncodedImageFormat.Jpeg, 80);
+		File.WriteAllBytes(path, data.ToArray());
+		return path;
 	}
 
 	public async ValueTask DisposeAsync()

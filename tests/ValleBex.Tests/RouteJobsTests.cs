@@ -1,5 +1,4 @@
 using Api;
-using SkiaSharp;
 using Xunit;
 
 namespace ValleBex.Tests;
@@ -56,13 +55,7 @@ public class RouteJobsTests
 		await using var run = await PhoneRun.StartAsync();
 		run.State.Statuses.Add(new StatusRec { ID = 40, Name = "Genkørsel", IsOpen = true });
 		run.State.Package("P100401").Status = 40;
-		var photo = Path.Combine(Directory.CreateTempSubdirectory("vallebex-photo").FullName, "defekt.jpg");
-		using (var bitmap = new SKBitmap(64, 48))
-		{
-			bitmap.Erase(SKColors.SaddleBrown);
-			using var jpeg = bitmap.Encode(SKEncodedImageFormat.Jpeg, 80);
-			File.WriteAllBytes(photo, jpeg.ToArray());
-		}
+		var photo = PhoneRun.Picture("defekt.jpg");
 
 		var screen = run.Run(Kurt(new[] { "item RouteListView 0", "tap OpenPluklisteButton", "tap \"4\"", "show", "tap \"4\"",
 				"tap \"P100101\"", "Emb. defekt", photo,

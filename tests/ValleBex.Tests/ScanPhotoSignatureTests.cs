@@ -28,16 +28,6 @@ public class ScanPhotoSignatureTests
 	}
 
 	/// <summary>A small real JPEG in a temp folder.</summary>
-	static string Jpeg(string name)
-	{
-		var path = Path.Combine(Directory.CreateTempSubdirectory("vallebex-pic").FullName, name);
-		using var bitmap = new SKBitmap(24, 16);
-		bitmap.Erase(SKColors.SteelBlue);
-		using var data = bitmap.Encode(SKEncodedImageFormat.Jpeg, 80);
-		File.WriteAllBytes(path, data.ToArray());
-		return path;
-	}
-
 	[Fact]
 	public async Task Scanned_and_camera_read_barcodes_are_checked_an_unknown_one_is_not_found_and_leaving_unscanned_asks()
 	{
@@ -68,7 +58,7 @@ public class ScanPhotoSignatureTests
 			"tap scanBarcode",
 			"tap \"P100101\"", "Manuel stregkode", "type txtBarcode p100101", "tap btnCancel",
 			"tap \"P100102\"", "Manuel stregkode", "type txtBarcode P100101", "type txtBarcode p100102", "tap btnOK",
-			"tap \"P100101\"", "Emb. defekt", Jpeg("skade.jpg"), "tap \"P100101\"", "Annullér", "tap \"P100102\"", "Annullér",
+			"tap \"P100101\"", "Emb. defekt", PhoneRun.Picture("skade.jpg"), "tap \"P100101\"", "Annullér", "tap \"P100102\"", "Annullér",
 			"tap btnGoBack", "OK", "tap getSignature", "Ja"));
 
 		Assert.Contains("Button btnOK: \"OK\" [disabled]", After(screen, "Manuel stregkode"));
@@ -100,8 +90,8 @@ public class ScanPhotoSignatureTests
 	public async Task Taken_and_picked_photos_are_counted_against_the_required_and_a_tapped_one_can_be_deleted()
 	{
 		await using var run = await PhoneRun.StartAsync();
-		var taken = Jpeg("taget.jpg");
-		var picked = Jpeg("valgt.jpg");
+		var taken = PhoneRun.Picture("taget.jpg");
+		var picked = PhoneRun.Picture("valgt.jpg");
 
 		var screen = run.Run(AtCompletion(
 			"tap selectEvent", "item eventList 1", "tap btnGoBack", "tap takePictures",
