@@ -27,6 +27,15 @@ public partial class PausePage : ContentPage
         page.On<iOS>().SetUseSafeArea(true);
     }
 
+    protected override void OnApplyTemplate()
+    {
+        base.OnApplyTemplate();
+        ((Label)GetTemplateChild("lblUserName")).Text = Preferences.Get("username", "(ukendt)");
+        Image imgConnectionStatus = (Image)GetTemplateChild("imgConnectionStatus");
+        MessagingCenter.Subscribe<MainPage, string>(this, "ConnectionStatusChanged", (sender, networkAccess) =>
+            imgConnectionStatus.Source = networkAccess == NetworkAccess.None.ToString() ? "not_connected" : "connected");
+    }
+
     protected override async void OnAppearing()
     {
         base.OnAppearing();

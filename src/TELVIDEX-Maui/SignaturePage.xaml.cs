@@ -90,7 +90,7 @@ public partial class SignaturePage
 
                 var screenCapture = ImageSource.FromStream(() => imgStream);
 
-                string fileName = Path.Combine(FileSystem.CacheDirectory, PakkeHelper.SignatureFileName);
+                string fileName = Path.Combine(FileSystem.CacheDirectory, App.CurrentDeliveryDataPackage.RouteStop.DeliveryID + PakkeHelper.SignatureFileName);
 
                 using (var fileStream = System.IO.File.Create(fileName))
                 {

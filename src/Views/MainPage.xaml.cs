@@ -138,7 +138,7 @@ namespace ValleBex
             }
             #endregion
             #region Signatur
-            var fullPath = Path.Combine(FileSystem.CacheDirectory, PakkeHelper.SignatureFileName);
+            var fullPath = Path.Combine(FileSystem.CacheDirectory, delivery.RouteStop.DeliveryID + PakkeHelper.SignatureFileName);
             if (delivery.Signature != null && File.Exists(fullPath))
             {
               if (Connectivity.NetworkAccess == NetworkAccess.None)

@@ -24,7 +24,7 @@ public class DeliveryJobsTests
 	static string[] Sign(string name) => new[] { "tap getSignature", "Ja", "draw MainSignaturePad 1,1 20,20", $"type txtPrintedSignature {name}", "back" };
 	static string[] Pick(string photo) => new[] { "tap takePictures", "tap btnPickPhoto", photo, "tap btnGoBack" };
 
-	/// <summary>A small real JPEG in the test's temp folder, as the camera or gallery answers with a picture file.</summary>
+	/// <summary>The transcript from the marker's last showing to its end.</summary>
 	static string After(string screen, string marker) => screen[screen.LastIndexOf(marker)..];
 
 	List<(string Package, int Status)> Statuses(PhoneRun run)

@@ -88,12 +88,16 @@ public class LoginTests
 	}
 
 	[Fact]
-	public async Task The_header_of_the_pause_page_logs_out_to_the_login()
+	public async Task The_header_of_the_pause_page_shows_the_user_follows_the_network_and_logs_out_to_the_login()
 	{
 		await using var run = await PhoneRun.StartAsync();
 
-		var screen = run.Run(LogIn("kurt", "kurt123", "item RouteListView 0", "tap btnOpenPausePage", "tap \"Logget ind som\"", "ok"));
+		var screen = run.Run(LogIn("kurt", "kurt123", "item RouteListView 0", "tap btnOpenPausePage", "network off", "network on",
+			"tap \"Logget ind som\"", "ok"));
 
+		Assert.Contains("Label lblUserName: \"kurt\"", Tail(screen, "== PausePage"));
+		Assert.Contains("Image imgConnectionStatus: not_connected", Tail(screen, "> network off"));
+		Assert.Contains("Image imgConnectionStatus: connected", Tail(screen, "> network on"));
 		Assert.Contains("? alert: Log af? / Er du sikker på at du vil logge af?", Tail(screen, "== PausePage"));
 		Assert.StartsWith("== MainPage", Tail(screen, "== "));
 		Assert.StartsWith("== MainPage", run.Run("show"));

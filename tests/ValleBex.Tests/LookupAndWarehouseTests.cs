@@ -111,6 +111,4 @@ public class LookupAndWarehouseTests
 
 	/// <summary>A seed day (days from today) as the app shows it (da-DK).</summary>
 	static string Day(int days) => DateTime.Today.AddDays(days).ToString("dd.MM.yyyy");
-
-	/// <summary>A small real JPEG for the camera.</summary>
 }

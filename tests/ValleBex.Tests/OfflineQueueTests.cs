@@ -4,7 +4,7 @@ namespace ValleBex.Tests;
 
 /// <summary>Job 14: a delivery completed without network waits in App.FailedPackages; MainPage sends it when the
 /// network returns. kurt delivers stop 1 of today's route 5001 (packages P100101, P100102) as "Leveret" with a
-/// signature.</summary>
+/// signature, and in one test stop 3 (P100301, P100303) too, with its own signature.</summary>
 public class OfflineQueueTests
 {
 	static string[] DeliverOffline(params string[] damage) =>
@@ -29,13 +29,16 @@ public class OfflineQueueTests
 	{
 		await using var run = await StartAsync();
 
-		var screen = run.Run(DeliverOffline().Append("network on").Append("show").ToArray());
+		var screen = run.Run(DeliverOffline().Concat(new[] { "tap btnGoBack", "ok", "tap \"Peter Nielsen\"", "tap btnCompleteDelivery",
+			"tap scanBarcode", "scan P100301", "scan P100303", "back", "tap selectEvent", "item eventList 0", "back",
+			"tap getSignature", "Ja", "draw MainSignaturePad 5,90 90,5", "type txtPrintedSignature Peter", "back",
+			"tap btnComplete", "ok", "network on", "show" }).ToArray());
 
 		var s = run.State;
-		Assert.Equal(new[] { "P100101", "P100102" }, s.StatusLog.Where(e => e.StatusId == 20).Select(e => e.PackageId).OrderBy(id => id));
-		var signature = Assert.Single(s.Uploads);
-		Assert.Equal("D1001", signature.DeliveryId);
-		Assert.All(s.StatusLog, e => Assert.Equal(signature.Url, e.Url));
+		Assert.Equal(new[] { "P100101", "P100102", "P100301", "P100303" }, s.StatusLog.Where(e => e.StatusId == 20).Select(e => e.PackageId).OrderBy(id => id));
+		Assert.Equal(new[] { "D1001", "D1003" }, s.Uploads.Select(u => u.DeliveryId).OrderBy(id => id));
+		Assert.All(s.StatusLog, e => Assert.Equal(s.Uploads.Single(u => u.DeliveryId == (e.PackageId.StartsWith("P1001") ? "D1001" : "D1003")).Url, e.Url));
+		Assert.NotEqual(File.ReadAllBytes(s.Uploads[0].Path), File.ReadAllBytes(s.Uploads[1].Path));
 		Assert.Empty(App.FailedPackages);
 		Assert.StartsWith("== DeliveryPage", screen[screen.LastIndexOf("== ", StringComparison.Ordinal)..]);
 	}

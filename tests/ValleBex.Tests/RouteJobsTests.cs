@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Api;
 using Xunit;
 
@@ -60,7 +61,7 @@ public class RouteJobsTests
 		var screen = run.Run(Kurt(new[] { "item RouteListView 0", "tap OpenPluklisteButton", "tap \"4\"", "show", "tap \"4\"",
 				"tap \"P100101\"", "Emb. defekt", photo,
 				"tap \"P100201\"", "Mangler" }
-			.Concat(Admin("lager", "forkert")).Append("ok").Concat(Admin("lager", "lager123"))
+			.Concat(Admin("lager", "forkert")).Append("ok").Concat(Admin("lager", "lager123")).Append("show")
 			.Append("tap btnComplete").Concat(Admin("lager", "lager123")).ToArray()));
 
 		var s = run.State;
@@ -73,6 +74,8 @@ public class RouteJobsTests
 		Assert.True(new FileInfo(upload.Path).Length > 0);
 		Assert.Contains(s.StatusLog, e => e.PackageId == "P100101" && e.StatusId == 80 && e.Url == upload.Url);
 		Assert.Contains(s.StatusLog, e => e.PackageId == "P100201" && e.StatusId == 9 && e.User == "lager");
+		var afterMissing = Tail(screen, "> show");
+		Assert.Matches("\"P100201\" .*\"Mangler \\(fjernet fra plukliste\\)\"", afterMissing[..afterMissing.IndexOf("> tap btnComplete")]);
 		Assert.Equal(new[] { "P100102", "P100303", "P100401" },
 			s.StatusLog.Where(e => e.StatusId == 92).Select(e => e.PackageId).OrderBy(id => id));
 		Assert.Equal(5, s.Route(5001).LaveringsStatus);
@@ -95,21 +98,23 @@ public class RouteJobsTests
 	}
 
 	[Fact]
-	public async Task A_break_is_saved_on_the_server_with_a_reminder_10_minutes_before_and_shown_again()
+	public async Task A_break_is_saved_on_the_server_with_a_reminder_10_minutes_before_shown_again_and_moved_with_its_reminder()
 	{
 		await using var run = await PhoneRun.StartAsync();
 		var day = run.State.Route(5002).Date;
 
 		var screen = run.Run(Kurt("item RouteListView 1", "tap btnOpenPausePage",
-			"time tpPauseStart 12:00", "slide slLength 9", "tap btnUpdate", "ok", "ok", "tap btnOpenPausePage"));
+			"time tpPauseStart 12:00", "slide slLength 9", "tap btnUpdate", "ok", "ok", "tap btnOpenPausePage", "show",
+			"time tpPauseStart 12:30", "tap btnUpdate", "ok", "ok", "wait 172800"));
 
 		Assert.Contains("? alert: Gem pausen? / Ønsker du at gemme pausen?", screen);
-		Assert.Equal((day.AddHours(12).Ticks, day.AddHours(12.75).Ticks), run.State.Pauses[5002]);
 		Assert.Contains($"* notification 5002 scheduled for {day:yyyy-MM-dd} 11:50: Pause: Du skal holde pause kl.", screen);
-		Assert.Matches("btnOpenPausePage: \"Pause fra 12[:.]00 til 12[:.]45\"", Tail(screen, "== RouteDetailsPage"));
-		var pause = Tail(screen, "== PausePage");
+		Assert.Matches("btnOpenPausePage: \"Pause fra 12[:.]00 til 12[:.]45\"", screen);
+		var pause = Tail(screen, "> show");
 		Assert.Contains("TimePicker tpPauseStart: 12:00", pause);
 		Assert.Contains("Slider slLength: 9", pause);
+		Assert.Equal((day.AddHours(12.5).Ticks, day.AddHours(13.25).Ticks), run.State.Pauses[5002]);
+		Assert.Equal(new[] { "* notification 12:20: Pause" }, Regex.Matches(screen, @"\* notification \d\d:\d\d: Pause").Select(m => m.Value));
 	}
 
 	[Fact]

@@ -27,7 +27,6 @@ public class ScanPhotoSignatureTests
 		return end < 0 ? screen[start..] : screen[start..end];
 	}
 
-	/// <summary>A small real JPEG in a temp folder.</summary>
 	[Fact]
 	public async Task Scanned_and_camera_read_barcodes_are_checked_an_unknown_one_is_not_found_and_leaving_unscanned_asks()
 	{
@@ -142,7 +141,7 @@ public class ScanPhotoSignatureTests
 		Assert.Contains("DrawingView MainSignaturePad: 0 lines", reset);
 		Assert.Contains("? alert: Modtagernavn mangler", screen);
 		Assert.Contains("Image imgSignature: approved_circle", screen[screen.LastIndexOf("> back", StringComparison.Ordinal)..]);
-		Assert.True(new FileInfo(Path.Combine(Microsoft.Maui.Storage.FileSystem.CacheDirectory, "Signature.jpeg")).Length > 0);
+		Assert.True(new FileInfo(Path.Combine(Microsoft.Maui.Storage.FileSystem.CacheDirectory, "D1001Signature.jpeg")).Length > 0);
 		var package = App.CurrentDeliveryDataPackage;
 		Assert.Equal("Jens Jensen", package.SignatureName);
 		Assert.Equal(56.1, double.Parse(package.Latitude.Replace(',', '.'), CultureInfo.InvariantCulture));

@@ -148,6 +148,7 @@ public partial class PicklistPage : ContentPage
             TELVIDEXHelper.SerializeDate(DateTime.Now), string.Empty, string.Empty, e.AdminUserName, "", string.Empty, string.Empty, CurrentLocation.Latitude.ToString().Replace(",","."), CurrentLocation.Longitude.ToString().Replace(",","."), false));
         
         await RefreshPlukliste();
+        picklistView.ItemsSource = PluklisteData;
     }
 
     private async Task RefreshPlukliste()

@@ -71,7 +71,7 @@ namespace ValleBex.Helper
             {
                 var client = new RestClient(ApiModel.URI);
                 var request = new RestRequest("Pakke/UploadFile/", Method.Post);
-                string localPath = Path.Combine(FileSystem.CacheDirectory, SignatureFileName);
+                string localPath = Path.Combine(FileSystem.CacheDirectory, deliveryId + SignatureFileName);
                 request.AddFile(SignatureFileName, localPath);
                 request.AddParameter("deliveryId", deliveryId);
                 request.AddParameter("imageType", FileType.SIG.ToString());

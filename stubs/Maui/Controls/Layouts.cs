@@ -216,6 +216,9 @@ internal sealed class TemplatedContent
 		return root != null;
 	}
 
+	/// <summary>A named part of the template's copy.</summary>
+	public object GetChild(string name) => root?.NameScope?.GetValueOrDefault(name);
+
 	static ContentPresenter FindPresenter(Element element)
 	{
 		if (element is ContentPresenter p)

@@ -132,6 +132,8 @@ public class TemplatedPage : Page
 	}
 
 	protected virtual void OnApplyTemplate() { }
+
+	protected object GetTemplateChild(string name) => Templated.GetChild(name);
 }
 
 [ContentProperty(nameof(Content))]

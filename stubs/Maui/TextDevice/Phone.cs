@@ -92,8 +92,8 @@ internal static class Phone
 	/// <summary>Popups shown over the page (Mopups), the top one last.</summary>
 	public static List<Page> Popups { get; } = new();
 
-	/// <summary>Local notifications that wait for their time.</summary>
-	public static List<(DateTime At, string Text)> Notifications { get; } = new();
+	/// <summary>Local notifications that wait for their time, one per id.</summary>
+	public static List<(int Id, DateTime At, string Text)> Notifications { get; } = new();
 
 	/// <summary>Raised when the device starts an app afresh (on a phone, a new process): stand-ins clear their static
 	/// state there (event subscribers of the last run's pages, the focus, ...).</summary>

@@ -242,7 +242,7 @@ public sealed partial class TextPhone
 
 	void ShowNotifications()
 	{
-		List<(DateTime At, string Text)> due;
+		List<(int Id, DateTime At, string Text)> due;
 		lock (Phone.Notifications)
 		{
 			due = Phone.Notifications.Where(n => n.At <= Phone.Now).OrderBy(n => n.At).ToList();

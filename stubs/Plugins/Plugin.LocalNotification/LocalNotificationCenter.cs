@@ -1,5 +1,5 @@
 // Stand-in of Plugin.LocalNotification (not served here): a notification goes to the phone's list (Phone.Notifications)
-// and is printed with its time; the text device shows it when that time comes.
+// in place of a pending one with the same id, and is printed with its time; the text device shows it when that time comes.
 using Microsoft.Maui.TextDevice;
 
 namespace Plugin.LocalNotification;
@@ -34,7 +34,10 @@ public static class LocalNotificationCenter
 			var at = request.Schedule?.NotifyTime ?? Phone.Now;
 			var text = $"{request.Title}: {request.Description}";
 			lock (Phone.Notifications)
-				Phone.Notifications.Add((at, text));
+			{
+				Phone.Notifications.RemoveAll(n => n.Id == request.NotificationId);
+				Phone.Notifications.Add((request.NotificationId, at, text));
+			}
 			Phone.Print($"* notification {request.NotificationId} scheduled for {at:yyyy-MM-dd HH:mm}: {text}");
 			return Task.FromResult(true);
 		}
