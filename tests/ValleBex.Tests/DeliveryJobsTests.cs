@@ -1,5 +1,6 @@
 using System.Text.RegularExpressions;
 using Xunit;
+using static ValleBex.Tests.PhoneRun;
 
 namespace ValleBex.Tests;
 
@@ -16,16 +17,12 @@ public class DeliveryJobsTests
 
 	/// <summary>Log in as kurt, open today's route and tap the customer's stop, then the commands.</summary>
 	static string[] Open(string customer, params string[] commands) =>
-		new[] { "type xUsernameEntry kurt", "type xPasswordEntry kurt123", "tap xLoginButton", "item RouteListView 0", $"tap \"{customer}\"" }
-			.Concat(commands).ToArray();
+		LogIn("kurt", "kurt123", new[] { "item RouteListView 0", $"tap \"{customer}\"" }.Concat(commands).ToArray());
 
 	static string[] Event(int item) => new[] { "tap selectEvent", $"item eventList {item}", "tap btnGoBack" };
 	static string[] Scan(params string[] barcodes) => new[] { "tap scanBarcode" }.Concat(barcodes.Select(b => "scan " + b)).Append("tap btnGoBack").ToArray();
 	static string[] Sign(string name) => new[] { "tap getSignature", "Ja", "draw MainSignaturePad 1,1 20,20", $"type txtPrintedSignature {name}", "back" };
 	static string[] Pick(string photo) => new[] { "tap takePictures", "tap btnPickPhoto", photo, "tap btnGoBack" };
-
-	/// <summary>The transcript from the marker's last showing to its end.</summary>
-	static string After(string screen, string marker) => screen[screen.LastIndexOf(marker)..];
 
 	List<(string Package, int Status)> Statuses(PhoneRun run)
 	{
@@ -50,7 +47,7 @@ public class DeliveryJobsTests
 		Assert.Equal(2, Regex.Matches(screen, @"\* map Jens Jensen").Count);
 		Assert.Contains("Send SMS til kunden?", screen);
 		lock (run.State.Lock) Assert.Single(run.State.SmsLog, s => s.DeliveryID == "D1001" && s.To == "20112233");
-		Assert.Contains("Advisering:", After(screen, "== RouteDetailsPage"));
+		Assert.Contains("Advisering:", Tail(screen, "== RouteDetailsPage"));
 	}
 
 	[Fact]
@@ -78,8 +75,8 @@ public class DeliveryJobsTests
 		var screen = run.Run(Open("Jens Jensen", "tap xComments", "type txtNewComment Jeg er der om 10 min", "tap btnAddComment", "back"));
 
 		Assert.Contains("\"Kontoret\" | \"Husk at tage emballagen med retur.\"", screen);
-		Assert.Matches("\\[0\\] .*\"kurt\" \\| \"Jeg er der om 10 min\"", After(screen, "== CommentsPage"));
-		Assert.Contains("xComments: \"Beskeder fra kontoret (2)\"", After(screen, "== DeliveryPage"));
+		Assert.Matches("\\[0\\] .*\"kurt\" \\| \"Jeg er der om 10 min\"", Tail(screen, "== CommentsPage"));
+		Assert.Contains("xComments: \"Beskeder fra kontoret (2)\"", Tail(screen, "== DeliveryPage"));
 		lock (run.State.Lock)
 			Assert.Contains(run.State.Messages, m => m.DeliveryID == "D1001" && m.Comment == "Jeg er der om 10 min" && !m.FromOffice);
 	}
@@ -95,13 +92,13 @@ public class DeliveryJobsTests
 			.Concat(new[] { "tap btnComplete", "ok", "tap btnGoBack" }).ToArray()));
 
 		Assert.Contains("Manglende data / Indhent venligst kundens underskrift.", screen);
-		var beforeSending = After(screen, "== DeliveryCompletionPage");
+		var beforeSending = Tail(screen, "== DeliveryCompletionPage");
 		foreach (var mark in new[] { "imgScanBarcodes", "imgSelectEvent", "imgSignature" })
 			Assert.Contains($"{mark}: approved_circle", beforeSending);
 		Assert.Contains("imgTakePhotos: not_approved_circle", beforeSending);
 		Assert.Equal(new[] { ("P100101", 20), ("P100102", 20) }, Statuses(run));
 		lock (run.State.Lock) Assert.Single(run.State.Uploads, u => u.DeliveryId == "D1001" && u.ImageType == "SIG");
-		Assert.Matches("\\[0\\] \"1\" .*approved_circle", After(screen, "== RouteDetailsPage"));
+		Assert.Matches("\\[0\\] \"1\" .*approved_circle", Tail(screen, "== RouteDetailsPage"));
 	}
 
 	[Fact]
@@ -162,7 +159,7 @@ public class DeliveryJobsTests
 			.Concat(new[] { "network off", "tap btnComplete", "ok" }).ToArray()));
 
 		Assert.Equal(2, Regex.Matches(screen, @"\? alert: Slet data\?").Count);
-		Assert.StartsWith("== DeliveryPage", After(screen, "== "));
+		Assert.StartsWith("== DeliveryPage", Tail(screen, "== "));
 		Assert.Empty(Statuses(run));
 		var queued = Assert.Single(App.FailedPackages);
 		Assert.Equal(("D1001", 20L), (queued.RouteStop.DeliveryID, queued.SelectedEvent.ID));
@@ -179,7 +176,7 @@ public class DeliveryJobsTests
 		Assert.Contains("[0] \"Leveret\" | not_approved_circle\n  [1] \"Sat u/kvittering\" | not_approved_circle\n  [2] \"Ikke hjemme\" | not_approved_circle\n"
 			+ "  [3] \"Afhentet\" | not_approved_circle\n  [4] \"Emb. defekt\" | not_approved_circle\n", screen);
 		Assert.Contains("imgSelectEvent: approved_circle", screen);
-		var reopened = After(screen, "== EventSelectorPage");
+		var reopened = Tail(screen, "== EventSelectorPage");
 		Assert.Contains("[0] \"Leveret\" | approved_circle", reopened);
 		Assert.Contains("[2] \"Ikke hjemme\" | not_approved_circle", reopened);
 	}
@@ -193,6 +190,6 @@ public class DeliveryJobsTests
 			"tap btnGoBack", "tap getComment"));
 
 		Assert.Contains("imgComment: approved_circle", screen);
-		Assert.Contains("txtComment: \"Stillet i carporten\"", After(screen, "== CommentPage"));
+		Assert.Contains("txtComment: \"Stillet i carporten\"", Tail(screen, "== CommentPage"));
 	}
 }

@@ -1,4 +1,5 @@
 using Xunit;
+using static ValleBex.Tests.PhoneRun;
 
 namespace ValleBex.Tests;
 
@@ -17,11 +18,6 @@ public class LoginTests
 		Assert.Contains("== RouteOverviewPage", screen);
 		Assert.Contains("\"Rute 11 Holbæk\"", screen);
 	}
-
-	static string[] LogIn(string user, string password, params string[] then) =>
-		new[] { $"type xUsernameEntry {user}", $"type xPasswordEntry {password}", "tap xLoginButton" }.Concat(then).ToArray();
-
-	static string Tail(string screen, string from) => screen[screen.LastIndexOf(from, StringComparison.Ordinal)..];
 
 	[Fact]
 	public async Task An_empty_field_does_nothing()

@@ -1,4 +1,5 @@
 using Xunit;
+using static ValleBex.Tests.PhoneRun;
 
 namespace ValleBex.Tests;
 
@@ -98,16 +99,7 @@ public class LookupAndWarehouseTests
 		Assert.Equal(new[] { ("P110101", 90), ("P100102", 90), ("P090101", 90) }, run.State.StatusLog.Select(e => (e.PackageId, e.StatusId)));
 	}
 
-	static string[] Login(string user) => ["type xUsernameEntry " + user, "type xPasswordEntry " + user + "123", "tap xLoginButton"];
-
-	/// <summary>The transcript from a command up to the next one.</summary>
-	static string After(string screen, string command)
-	{
-		var start = screen.IndexOf("> " + command + "\n", StringComparison.Ordinal);
-		Assert.True(start >= 0, "not run: " + command);
-		var end = screen.IndexOf("\n> ", start + 2, StringComparison.Ordinal);
-		return end < 0 ? screen[start..] : screen[start..end];
-	}
+	static string[] Login(string user) => LogIn(user, user + "123");
 
 	/// <summary>A seed day (days from today) as the app shows it (da-DK).</summary>
 	static string Day(int days) => DateTime.Today.AddDays(days).ToString("dd.MM.yyyy");

@@ -1,4 +1,5 @@
 using Xunit;
+using static ValleBex.Tests.PhoneRun;
 
 namespace ValleBex.Tests;
 
@@ -8,14 +9,13 @@ namespace ValleBex.Tests;
 public class OfflineQueueTests
 {
 	static string[] DeliverOffline(params string[] damage) =>
-		new[] { "type xUsernameEntry kurt", "type xPasswordEntry kurt123", "tap xLoginButton",
-			"item RouteListView 0", "tap \"Jens Jensen\"", "tap btnCompleteDelivery",
+		LogIn("kurt", "kurt123", new[] { "item RouteListView 0", "tap \"Jens Jensen\"", "tap btnCompleteDelivery",
 			"tap scanBarcode", "scan P100101", "scan P100102" }
 		.Concat(damage)
 		.Concat(new[] { "back", "tap selectEvent", "item eventList 0", "back",
 			"tap getSignature", "Ja", "draw MainSignaturePad 10,10 50,50 90,20", "type txtPrintedSignature Jens", "back",
 			"network off", "tap btnComplete", "ok" })
-		.ToArray();
+		.ToArray());
 
 	static async Task<PhoneRun> StartAsync()
 	{
@@ -40,7 +40,7 @@ public class OfflineQueueTests
 		Assert.All(s.StatusLog, e => Assert.Equal(s.Uploads.Single(u => u.DeliveryId == (e.PackageId.StartsWith("P1001") ? "D1001" : "D1003")).Url, e.Url));
 		Assert.NotEqual(File.ReadAllBytes(s.Uploads[0].Path), File.ReadAllBytes(s.Uploads[1].Path));
 		Assert.Empty(App.FailedPackages);
-		Assert.StartsWith("== DeliveryPage", screen[screen.LastIndexOf("== ", StringComparison.Ordinal)..]);
+		Assert.StartsWith("== DeliveryPage", Tail(screen, "== "));
 	}
 
 	[Fact]

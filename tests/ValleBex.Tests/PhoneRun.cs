@@ -47,6 +47,23 @@ public sealed class PhoneRun : IAsyncDisposable
 		return path;
 	}
 
+	/// <summary>The login page's commands for the user, then the given ones.</summary>
+	public static string[] LogIn(string user, string password, params string[] then) =>
+		new[] { $"type xUsernameEntry {user}", $"type xPasswordEntry {password}", "tap xLoginButton" }.Concat(then).ToArray();
+
+	/// <summary>The transcript from the last showing of the text to its end.</summary>
+	public static string Tail(string screen, string from) => screen[screen.LastIndexOf(from, StringComparison.Ordinal)..];
+
+	/// <summary>What the device printed after the command (up to the next command).</summary>
+	public static string After(string screen, string command)
+	{
+		var start = screen.IndexOf("> " + command + "\n", StringComparison.Ordinal);
+		Assert.True(start >= 0, "no command: " + command);
+		start += command.Length + 3;
+		var end = screen.IndexOf("\n> ", start, StringComparison.Ordinal);
+		return end < 0 ? screen[start..] : screen[start..end];
+	}
+
 	public async ValueTask DisposeAsync()
 	{
 		await server.StopAsync();

@@ -1,6 +1,7 @@
 using System.Text.RegularExpressions;
 using Api;
 using Xunit;
+using static ValleBex.Tests.PhoneRun;
 
 namespace ValleBex.Tests;
 
@@ -8,13 +9,10 @@ namespace ValleBex.Tests;
 /// tomorrow's route 5002 (index 1).</summary>
 public class RouteJobsTests
 {
-	static string[] Kurt(params string[] then) =>
-		new[] { "type xUsernameEntry kurt", "type xPasswordEntry kurt123", "tap xLoginButton" }.Concat(then).ToArray();
+	static string[] Kurt(params string[] then) => LogIn("kurt", "kurt123", then);
 
 	static string[] Admin(string login, string password) =>
 		new[] { $"type txtLogin {login}", $"type txtPassword {password}", "tap btnConfirm" };
-
-	static string Tail(string screen, string from) => screen[screen.LastIndexOf(from, StringComparison.Ordinal)..];
 
 	[Fact]
 	public async Task Route_details_list_the_stops_in_order_show_a_saved_pause_and_open_a_stop_once_the_picklist_is_closed()
@@ -74,8 +72,7 @@ public class RouteJobsTests
 		Assert.True(new FileInfo(upload.Path).Length > 0);
 		Assert.Contains(s.StatusLog, e => e.PackageId == "P100101" && e.StatusId == 80 && e.Url == upload.Url);
 		Assert.Contains(s.StatusLog, e => e.PackageId == "P100201" && e.StatusId == 9 && e.User == "lager");
-		var afterMissing = Tail(screen, "> show");
-		Assert.Matches("\"P100201\" .*\"Mangler \\(fjernet fra plukliste\\)\"", afterMissing[..afterMissing.IndexOf("> tap btnComplete")]);
+		Assert.Matches("\"P100201\" .*\"Mangler \\(fjernet fra plukliste\\)\"", After(Tail(screen, "> show"), "show"));
 		Assert.Equal(new[] { "P100102", "P100303", "P100401" },
 			s.StatusLog.Where(e => e.StatusId == 92).Select(e => e.PackageId).OrderBy(id => id));
 		Assert.Equal(5, s.Route(5001).LaveringsStatus);

@@ -1,6 +1,7 @@
 using System.Globalization;
 using SkiaSharp;
 using Xunit;
+using static ValleBex.Tests.PhoneRun;
 
 namespace ValleBex.Tests;
 
@@ -9,23 +10,12 @@ namespace ValleBex.Tests;
 public class ScanPhotoSignatureTests
 {
 	/// <summary>Log in as kurt, close route 0's picklist with the warehouse admin, open Jens Jensen's completion page.</summary>
-	static string[] AtCompletion(params string[] more) => new[]
+	static string[] AtCompletion(params string[] more) => LogIn("kurt", "kurt123", new[]
 	{
-		"type xUsernameEntry kurt", "type xPasswordEntry kurt123", "tap xLoginButton",
 		"item RouteListView 0", "tap \"Jens Jensen\"", "Ok",
 		"tap btnComplete", "type txtLogin lager", "type txtPassword lager123", "tap btnConfirm",
 		"tap \"Jens Jensen\"", "tap btnCompleteDelivery",
-	}.Concat(more).ToArray();
-
-	/// <summary>What the device printed after the command (up to the next command).</summary>
-	static string After(string screen, string command)
-	{
-		var start = screen.IndexOf("> " + command + "\n", StringComparison.Ordinal);
-		Assert.True(start >= 0, "no command: " + command);
-		start += command.Length + 3;
-		var end = screen.IndexOf("\n> ", start, StringComparison.Ordinal);
-		return end < 0 ? screen[start..] : screen[start..end];
-	}
+	}.Concat(more).ToArray());
 
 	[Fact]
 	public async Task Scanned_and_camera_read_barcodes_are_checked_an_unknown_one_is_not_found_and_leaving_unscanned_asks()
@@ -43,7 +33,7 @@ public class ScanPhotoSignatureTests
 		var camera = After(screen, "camera p100102");
 		Assert.Contains("[1] \"P100102\" | approved_circle", camera);
 		Assert.DoesNotContain("STREGKODE IKKE FUNDET", camera);
-		var back = screen[screen.LastIndexOf("> tap btnGoBack", StringComparison.Ordinal)..];
+		var back = Tail(screen, "> tap btnGoBack");
 		Assert.DoesNotContain("? alert", back);
 		Assert.Contains("Image imgScanBarcodes: approved_circle", back);
 	}
@@ -82,7 +72,7 @@ public class ScanPhotoSignatureTests
 			"tap scanBarcode", "scan P100102", "tap btnGoBack"));
 
 		Assert.Contains("Image imgSignature: approved_circle", After(screen, "show"));
-		Assert.Contains("Image imgSignature: not_approved_circle", screen[screen.LastIndexOf("> tap btnGoBack", StringComparison.Ordinal)..]);
+		Assert.Contains("Image imgSignature: not_approved_circle", Tail(screen, "> tap btnGoBack"));
 	}
 
 	[Fact]
@@ -105,7 +95,7 @@ public class ScanPhotoSignatureTests
 		Assert.Contains("== ShowPhotoPage ==", After(screen, "tap \"(picture)\"#2"));
 		Assert.Contains("? alert: Slet? / Slet billede?", After(screen, "tap btnDelete"));
 		Assert.Contains("Label lblRequiredPhotos: \"1 ud af 2 påkrævede antal billeder\"", After(screen, "OK"));
-		Assert.Contains("Image imgTakePhotos: approved_circle", screen[screen.LastIndexOf("> tap btnGoBack", StringComparison.Ordinal)..]);
+		Assert.Contains("Image imgTakePhotos: approved_circle", Tail(screen, "> tap btnGoBack"));
 		Assert.Equal(picked, Assert.Single(App.CurrentDeliveryDataPackage.Photos).FullPath);
 	}
 
@@ -140,7 +130,7 @@ public class ScanPhotoSignatureTests
 		Assert.Contains("Entry txtPrintedSignature: \"\" (Indtast modtager navn)", reset);
 		Assert.Contains("DrawingView MainSignaturePad: 0 lines", reset);
 		Assert.Contains("? alert: Modtagernavn mangler", screen);
-		Assert.Contains("Image imgSignature: approved_circle", screen[screen.LastIndexOf("> back", StringComparison.Ordinal)..]);
+		Assert.Contains("Image imgSignature: approved_circle", Tail(screen, "> back"));
 		Assert.True(new FileInfo(Path.Combine(Microsoft.Maui.Storage.FileSystem.CacheDirectory, "D1001Signature.jpeg")).Length > 0);
 		var package = App.CurrentDeliveryDataPackage;
 		Assert.Equal("Jens Jensen", package.SignatureName);
