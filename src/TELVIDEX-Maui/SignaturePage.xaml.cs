@@ -60,9 +60,9 @@ public partial class SignaturePage
         }
         if (ShowCommentText)
         {
-           SignaturText += "\r\n\r\n" + App.CurrentDeliveryDataPackage.Comment;
+           SignaturText += "\r\n\r\n{2}";
         }
-        lblSignFor.Text = String.Format(SignaturText, AntalPakker, AntalMedSkade);
+        lblSignFor.Text = String.Format(SignaturText, AntalPakker, AntalMedSkade, App.CurrentDeliveryDataPackage.Comment);
 
         if (App.CurrentDeliveryDataPackage!=null)
         {
@@ -86,11 +86,11 @@ public partial class SignaturePage
                     return false;
                 }
                 var screenShot = await Screenshot.Default.CaptureAsync();
-                var imgStream = await screenShot.OpenReadAsync(ScreenshotFormat.Jpeg, quality:40);
-
-                var screenCapture = ImageSource.FromStream(() => imgStream);
+                using var imgStream = await screenShot.OpenReadAsync(ScreenshotFormat.Jpeg, quality:40);
 
                 string fileName = Path.Combine(FileSystem.CacheDirectory, App.CurrentDeliveryDataPackage.RouteStop.DeliveryID + PakkeHelper.SignatureFileName);
+
+                var screenCapture = ImageSource.FromFile(fileName);
 
                 using (var fileStream = System.IO.File.Create(fileName))
                 {
@@ -102,8 +102,8 @@ public partial class SignaturePage
                 signature.Source = screenCapture;
                 App.CurrentDeliveryDataPackage.Signature = signature;
                 App.CurrentDeliveryDataPackage.SignatureName = txtPrintedSignature.Text; 
-                App.CurrentDeliveryDataPackage.Longitude = location.Longitude.ToString();
-                App.CurrentDeliveryDataPackage.Latitude = location.Latitude.ToString();
+                App.CurrentDeliveryDataPackage.Longitude = location?.Longitude.ToString();
+                App.CurrentDeliveryDataPackage.Latitude = location?.Latitude.ToString();
 
                 SignedEventargs args = new SignedEventargs() { };
                 OnSigned(args);
@@ -112,6 +112,8 @@ public partial class SignaturePage
             catch (Exception ex)
             {
                 Console.WriteLine(ex.Message);
+                await DisplayAlert("Fejl", $"{ex.Message}", "OK");
+                return false;
             }
         }
         return true;

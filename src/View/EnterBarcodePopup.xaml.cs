@@ -38,14 +38,14 @@ public partial class EnterBarcodePopup : PopupPage
         if (_foundColli.Barcode.ToLower() == txtBarcode.Text.ToLower())
         {
             btnOK.IsEnabled = true;
-            _foundColli.ManuelRegistrering = true;
-            _foundColli.IsScanned = true;
-            App.CurrentDeliveryDataPackage.Signature = null;
         }
     }
 
     async void btnOK_Clicked(System.Object sender, System.EventArgs e)
     {
+        _foundColli.ManuelRegistrering = true;
+        _foundColli.IsScanned = true;
+        App.CurrentDeliveryDataPackage.Signature = null;
         OnValidBarcodeEntered(new EnterBarcodeEventArgs(txtBarcode.Text));
 
         await MopupService.Instance.PopAsync(true);

@@ -14,6 +14,8 @@ namespace ValleBex
 {
   public partial class MainPage : ContentPage
   {
+    readonly SemaphoreSlim sendingFailedPackages = new SemaphoreSlim(1, 1);
+
     public MainPage()
 		{
 			InitializeComponent();
@@ -76,6 +78,7 @@ namespace ValleBex
       if (Connectivity.NetworkAccess == NetworkAccess.Internet)
       {
         App.HasInternet = true;
+        await sendingFailedPackages.WaitAsync();
         await Navigation.PushModalAsync(new StatusModal(), true);
         foreach (var delivery in App.FailedPackages.ToList())
         {
@@ -186,6 +189,7 @@ namespace ValleBex
             
             // Slet ikke opdater status, når man kommer op igen!!!
             delivery.RouteStop.DeliveryStatusID = Convert.ToInt16(delivery.SelectedEvent.ID);
+            App.FailedPackages.Remove(delivery);
           }
           catch (FeatureNotSupportedException fnsEx)
           {
@@ -200,11 +204,10 @@ namespace ValleBex
           {
             Console.WriteLine(ex.Message);
           }
-
-          App.FailedPackages.Remove(delivery);
         }
 
         await Navigation.PopModalAsync();
+        sendingFailedPackages.Release();
       }
       else
       {

@@ -8,9 +8,9 @@ namespace ValleBex.Tests;
 public class DeliveryJobsTests
 {
 	/// <summary>The server with route 5001 (today's "Rute 11 Holbæk") past its picklist, so its stops open.</summary>
-	static async Task<PhoneRun> Start()
+	static async Task<PhoneRun> Start(Func<Microsoft.AspNetCore.Http.HttpRequest, bool> networkDrops = null)
 	{
-		var run = await PhoneRun.StartAsync();
+		var run = await PhoneRun.StartAsync(networkDrops);
 		lock (run.State.Lock) run.State.Route(5001)!.LaveringsStatus = 5;
 		return run;
 	}
@@ -82,16 +82,18 @@ public class DeliveryJobsTests
 	}
 
 	[Fact]
-	public async Task Completing_a_delivery_refuses_a_missing_signature_then_sends_20_for_each_package_and_the_stop_closes()
+	public async Task Completing_a_delivery_refuses_a_missing_signature_keeps_its_data_when_the_network_drops_then_sends_20_for_each_package()
 	{
-		await using var run = await Start();
+		var drops = 1;
+		await using var run = await Start(request => request.Path.Value.Contains("UploadFile") && drops-- > 0);
 
 		var screen = run.Run(Open("Jens Jensen", new[] { "tap btnCompleteDelivery" }
 			.Concat(Event(0)).Concat(Scan("P100101", "P100102"))
 			.Concat(new[] { "tap btnComplete", "ok", "ok" }).Concat(Sign("Jens"))
-			.Concat(new[] { "tap btnComplete", "ok", "tap btnGoBack" }).ToArray()));
+			.Concat(new[] { "tap btnComplete", "ok", "ok", "network on", "tap btnComplete", "ok", "tap btnGoBack" }).ToArray()));
 
 		Assert.Contains("Manglende data / Indhent venligst kundens underskrift.", screen);
+		Assert.Contains("? alert: Ingen netværksforbindelse", screen);
 		var beforeSending = Tail(screen, "== DeliveryCompletionPage");
 		foreach (var mark in new[] { "imgScanBarcodes", "imgSelectEvent", "imgSignature" })
 			Assert.Contains($"{mark}: approved_circle", beforeSending);
@@ -122,7 +124,7 @@ public class DeliveryJobsTests
 	public async Task Udfoer_refuses_what_the_event_requires_and_lacks_photos_by_count_comment_and_barcode()
 	{
 		await using var run = await Start();
-		var photo = PhoneRun.Picture();
+		var photo = PhoneRun.Picture(width: 640);
 
 		// "Ikke hjemme": a photo, a comment, and a scanned barcode (gallery pictures carry no position)
 		var screen = run.Run(Open("Hanne Sørensen", new[] { "tap btnCompleteDelivery" }.Concat(Event(2))
@@ -133,18 +135,24 @@ public class DeliveryJobsTests
 			// "Sat u/kvittering" takes the sender's number of photos: 2 for Jens Jensen, none for the shop
 			.Append("tap \"Jens Jensen\"").Append("tap btnCompleteDelivery").Concat(Event(1)).Concat(Scan("P100101")).Append("ok").Concat(Pick(photo))
 			.Append("tap btnComplete").Append("ok").Append("ok").Concat(Pick(photo)).Append("tap btnComplete").Append("ok").Append("tap btnGoBack")
-			.Append("tap \"Møbelhuset Holbæk\"").Append("tap btnCompleteDelivery").Concat(Event(1)).Concat(Scan("P100201"))
-			.Append("tap btnComplete").Append("ok").ToArray()));
+			// the shop, its package damaged (a smaller picture of the same name), with no position and the location first denied
+			.Append("tap \"Møbelhuset Holbæk\"").Append("tap btnCompleteDelivery").Concat(Event(1))
+			.Concat(new[] { "tap scanBarcode", "scan P100201", "tap \"P100201\"#2", "Emb. defekt", PhoneRun.Picture(), "tap btnGoBack" })
+			.Concat(new[] { "location none", "deny LocationWhenInUse", "tap btnComplete", "ok", "ok", "Ok", "allow LocationWhenInUse" })
+			.Concat(new[] { "tap takePictures", "tap btnGoBack", "tap btnComplete", "ok" }).ToArray()));
 
 		Assert.Contains("Manglende billeder / Tag venligst mindst 1 billede(r) af leveringen.", screen);
 		Assert.Contains("Manglende data / Indtast venligst en kommentar.", screen);
 		Assert.Contains("Manglende data / Skan venligst pakkens stregkode", screen);
 		Assert.Contains("Manglende billeder / Tag venligst mindst 2 billede(r) af leveringen.", screen);
-		Assert.Equal(new[] { ("P100401", 30), ("P100101", 25), ("P100101", 25), ("P100201", 25) }, Statuses(run));
+		Assert.Contains("? alert: Adgang til lokation mangler", screen);
+		Assert.Equal(new[] { ("P100401", 30), ("P100101", 25), ("P100101", 25), ("P100201", 80), ("P100201", 25) }, Statuses(run));
 		lock (run.State.Lock)
 		{
 			Assert.Equal("Ingen hjemme", run.State.StatusLog[0].Comment);
-			Assert.Equal(3, run.State.Uploads.Count(u => u.ImageType == "IMG"));
+			var pictures = run.State.Uploads.Where(u => u.ImageType == "IMG").ToList();
+			Assert.Equal(4, pictures.Count);
+			Assert.True(new FileInfo(pictures[3].Path).Length < new FileInfo(pictures[0].Path).Length);
 		}
 	}
 

@@ -17,9 +17,9 @@ public class OfflineQueueTests
 			"network off", "tap btnComplete", "ok" })
 		.ToArray());
 
-	static async Task<PhoneRun> StartAsync()
+	static async Task<PhoneRun> StartAsync(Func<Microsoft.AspNetCore.Http.HttpRequest, bool> networkDrops = null)
 	{
-		var run = await PhoneRun.StartAsync();
+		var run = await PhoneRun.StartAsync(networkDrops);
 		run.State.Route(5001).LaveringsStatus = 5;
 		return run;
 	}
@@ -27,7 +27,17 @@ public class OfflineQueueTests
 	[Fact]
 	public async Task A_delivery_completed_offline_is_sent_when_the_network_returns_and_leaves_the_queue()
 	{
-		await using var run = await StartAsync();
+		// the network flickers off and on while the first upload is under way: the queue is still sent once
+		var flickers = 1;
+		await using var run = await StartAsync(request =>
+		{
+			if (request.Path.Value.Contains("UploadFile") && flickers-- > 0)
+			{
+				Microsoft.Maui.TextDevice.Phone.SetNetwork(false);
+				Microsoft.Maui.TextDevice.Phone.SetNetwork(true);
+			}
+			return false;
+		});
 
 		var screen = run.Run(DeliverOffline().Concat(new[] { "tap btnGoBack", "ok", "tap \"Peter Nielsen\"", "tap btnCompleteDelivery",
 			"tap scanBarcode", "scan P100301", "scan P100303", "back", "tap selectEvent", "item eventList 0", "back",
@@ -49,8 +59,11 @@ public class OfflineQueueTests
 		await using var run = await StartAsync();
 		var photo = PhoneRun.Picture("defekt.jpg");
 
-		run.Run(DeliverOffline("tap \"P100101\"", "Emb. defekt", photo).Append("network on").ToArray());
+		// the first time the location is denied: the delivery stays in the queue until the next time
+		var screen = run.Run(DeliverOffline("tap \"P100101\"", "Emb. defekt", photo)
+			.Concat(new[] { "deny LocationWhenInUse", "network on", "OK", "allow LocationWhenInUse", "network off", "network on" }).ToArray());
 
+		Assert.Contains("? alert: Adgang til lokation mangler", screen);
 		var log = run.State.StatusLog;
 		Assert.All(log.Where(e => e.PackageId == "P100101"), e => Assert.Equal(80, e.StatusId));
 		Assert.Contains(log, e => e.PackageId == "P100101" && run.State.Uploads.Any(u => u.Url == e.Url && u.ImageType == "IMG"));

@@ -1,4 +1,5 @@
 using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
 using Microsoft.Maui.TextDevice;
 using SkiaSharp;
 using ValleBex.Model;
@@ -19,9 +20,22 @@ public sealed class PhoneRun : IAsyncDisposable
 
 	public Api.State State => Api.Server.StateOf(server);
 
-	public static async Task<PhoneRun> StartAsync()
+	/// <summary>Starts the server; a request for which <paramref name="networkDrops"/> is true is lost, and the phone's
+	/// network goes off with it.</summary>
+	public static async Task<PhoneRun> StartAsync(Func<HttpRequest, bool> networkDrops = null)
 	{
 		var server = Api.Server.Create(new[] { "--urls", "http://127.0.0.1:0" });
+		if (networkDrops != null)
+			server.Use(async (context, next) =>
+			{
+				if (!networkDrops(context.Request))
+					await next();
+				else
+				{
+					Phone.SetNetwork(false);
+					context.Response.StatusCode = 503;
+				}
+			});
 		await server.StartAsync();
 		ApiModel.URI = Api.Server.BaseUrl(server) + "/api/";
 		return new PhoneRun(server);
@@ -37,10 +51,10 @@ public sealed class PhoneRun : IAsyncDisposable
 	}
 
 	/// <summary>A small JPEG in a fresh temp folder: the path that the camera or gallery question is answered with.</summary>
-	public static string Picture(string name = "foto.jpg")
+	public static string Picture(string name = "foto.jpg", int width = 64)
 	{
 		var path = Path.Combine(Directory.CreateTempSubdirectory("vallebex-photo").FullName, name);
-		using var bitmap = new SKBitmap(64, 48);
+		using var bitmap = new SKBitmap(width, width * 3 / 4);
 		bitmap.Erase(SKColors.SaddleBrown);
 		using var data = bitmap.Encode(SKEncodedImageFormat.Jpeg, 80);
 		File.WriteAllBytes(path, data.ToArray());

@@ -1,4 +1,5 @@
 using System.Globalization;
+using Microsoft.Maui.Controls;
 using SkiaSharp;
 using Xunit;
 using static ValleBex.Tests.PhoneRun;
@@ -46,12 +47,14 @@ public class ScanPhotoSignatureTests
 		var screen = run.Run(AtCompletion(
 			"tap scanBarcode",
 			"tap \"P100101\"", "Manuel stregkode", "type txtBarcode p100101", "tap btnCancel",
+			"tap \"P100101\"", "Manuel stregkode", "type txtBarcode p100101", "type txtBarcode p10010", "back",
 			"tap \"P100102\"", "Manuel stregkode", "type txtBarcode P100101", "type txtBarcode p100102", "tap btnOK",
 			"tap \"P100101\"", "Emb. defekt", PhoneRun.Picture("skade.jpg"), "tap \"P100101\"", "Annullér", "tap \"P100102\"", "Annullér",
 			"tap btnGoBack", "OK", "tap getSignature", "Ja"));
 
 		Assert.Contains("Button btnOK: \"OK\" [disabled]", After(screen, "Manuel stregkode"));
 		Assert.Contains("[0] \"P100101\" | not_approved_circle", After(screen, "tap btnCancel"));
+		Assert.Contains("[0] \"P100101\" | not_approved_circle", After(screen, "back"));
 		Assert.Contains("Button btnOK: \"OK\" [disabled]", After(screen, "type txtBarcode P100101"));
 		Assert.Contains("Button btnOK: \"OK\"\n", After(screen, "type txtBarcode p100102"));
 		Assert.Contains("[1] \"P100102\" | approved_circle", After(screen, "tap btnOK"));
@@ -119,13 +122,15 @@ public class ScanPhotoSignatureTests
 		await using var run = await PhoneRun.StartAsync();
 
 		var screen = run.Run(AtCompletion(
-			"tap getComment", "type txtComment Stel ridset", "tap btnGoBack",
+			"tap getComment", "type txtComment Stel ridset {bag}", "tap btnGoBack",
 			"tap getSignature", "Nej", "scan P100101", "scan P100102", "tap btnGoBack",
 			"draw MainSignaturePad 10,10 50,50 80,20", "type txtPrintedSignature Jens Jensen", "tap btnResetPrintedSignature",
 			"draw MainSignaturePad 10,10 60,40", "back", "OK",
-			"type txtPrintedSignature Jens Jensen", "location 56.1 10.2", "back"));
+			"type txtPrintedSignature Jens Jensen", "deny LocationWhenInUse", "back", "OK", "allow LocationWhenInUse",
+			"location 56.1 10.2", "back"));
 
-		Assert.Contains("Label lblSignFor: \"Modtagelse af 2 pakker, uden synlige skader\r\n\r\nStel ridset\"", screen);
+		Assert.Contains("Label lblSignFor: \"Modtagelse af 2 pakker, uden synlige skader\r\n\r\nStel ridset {bag}\"", screen);
+		Assert.Contains("? alert: Fejl", screen);
 		var reset = After(screen, "tap btnResetPrintedSignature");
 		Assert.Contains("Entry txtPrintedSignature: \"\" (Indtast modtager navn)", reset);
 		Assert.Contains("DrawingView MainSignaturePad: 0 lines", reset);
@@ -134,6 +139,9 @@ public class ScanPhotoSignatureTests
 		Assert.True(new FileInfo(Path.Combine(Microsoft.Maui.Storage.FileSystem.CacheDirectory, "D1001Signature.jpeg")).Length > 0);
 		var package = App.CurrentDeliveryDataPackage;
 		Assert.Equal("Jens Jensen", package.SignatureName);
+		var source = package.Signature.Source;
+		using (var image = source is FileImageSource file ? File.OpenRead(file.File) : await ((StreamImageSource)source).Stream(default))
+			Assert.True(image.ReadByte() >= 0);
 		Assert.Equal(56.1, double.Parse(package.Latitude.Replace(',', '.'), CultureInfo.InvariantCulture));
 		Assert.Equal(10.2, double.Parse(package.Longitude.Replace(',', '.'), CultureInfo.InvariantCulture));
 	}

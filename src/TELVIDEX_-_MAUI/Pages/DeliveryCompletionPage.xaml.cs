@@ -231,15 +231,6 @@ public partial class DeliveryCompletionPage : ContentPage
 
                 try
                 {
-                    if (string.IsNullOrEmpty(App.CurrentDeliveryDataPackage.Latitude) || string.IsNullOrEmpty(App.CurrentDeliveryDataPackage.Longitude))
-                    {
-                        var location = await Geolocation.GetLastKnownLocationAsync();
-                        if (location != null)
-                        {
-                            App.CurrentDeliveryDataPackage.Latitude = location.Latitude.ToString();
-                            App.CurrentDeliveryDataPackage.Longitude = location.Longitude.ToString();
-                        }
-                    }
                     var codeOK = App.CurrentDeliveryDataPackage.SelectedEvent.ID.ToString();
                     if(codeOK == "20")//Skal tjekke hvis der er defekte, hvis der registreres med event 20.
                     {
@@ -251,6 +242,12 @@ public partial class DeliveryCompletionPage : ContentPage
                     StatusModal sPage = new StatusModal();
                     MessagingCenter.Send<DeliveryCompletionPage, string>(this, "UpdateStatus", "Opdaterer data på leveringen...");
                     await Navigation.PushModalAsync(new StatusModal(), true);
+                    if (string.IsNullOrEmpty(App.CurrentDeliveryDataPackage.Latitude) || string.IsNullOrEmpty(App.CurrentDeliveryDataPackage.Longitude))
+                    {
+                        var location = await Geolocation.GetLastKnownLocationAsync() ?? new Location(0, 0);
+                        App.CurrentDeliveryDataPackage.Latitude = location.Latitude.ToString();
+                        App.CurrentDeliveryDataPackage.Longitude = location.Longitude.ToString();
+                    }
                     List<ColliModel> collis = App.CurrentDeliveryDataPackage.ScannedBarcodes;
                     foreach (var colli in App.CurrentDeliveryDataPackage.ScannedBarcodes)
                     {
@@ -259,7 +256,6 @@ public partial class DeliveryCompletionPage : ContentPage
                         {
                             var completeUrl = await PakkeHelper.UploadPhoto(App.CurrentDeliveryDataPackage.RouteStop.DeliveryID, colli.DefectPackageImage);
                             await PakkeHelper.InsertStatus(new DeliveryPakkeStatus(colli.Barcode, "80", TELVIDEXHelper.SerializeDate(DateTime.Now), App.CurrentDeliveryDataPackage.Comment, App.CurrentDeliveryDataPackage.SignatureName, Settings.Username, "1", completeUrl, Path.GetFileName(completeUrl), App.CurrentDeliveryDataPackage.Latitude.Replace(",", "."), App.CurrentDeliveryDataPackage.Longitude.Replace(",", "."),colli.ManuelRegistrering));
-                            statusSentToServer = true;
                         }
                     }
                     if (App.CurrentDeliveryDataPackage.Photos != null)
@@ -324,31 +320,36 @@ public partial class DeliveryCompletionPage : ContentPage
                     }
 
                     App.CurrentDeliveryDataPackage.RouteStop.DeliveryStatusID = Convert.ToInt16(App.CurrentDeliveryDataPackage.SelectedEvent.ID);
-                }
-                catch (FeatureNotSupportedException fnsEx)
-                {
-                    Console.WriteLine(fnsEx.Message);
-                }
-                catch (PermissionException pEx)
-                {
-                    Console.WriteLine(pEx.Message);
-                    await DisplayAlert("Adgang til lokation mangler", "åben venligst indstillingerne og tillad at TELVIDEX app'en har adgang til din lokation ved brug.", "OK");
-                }
-                catch (NoNetworkException) 
-                {
-                    await DisplayAlert("Ingen netværksforbindelse", "Tjek forbindelsen til internettet og prøv at sende data igen. Hvis du forlader siden uden at trykke 'Udfør' igen,  vil al data forsvinde.", "OK - Det er forstået");
-                }
-                catch (Exception ex)
-                {
-                    Console.WriteLine(ex.Message);
-                }
-                finally
-                {
                     foreach (var item in App.CurrentDeliveryDataPackage.ScannedBarcodes)
                     {
                         item.IsScanned = false;
                         item.ManuelRegistrering = false;
                     }
+                }
+                catch (FeatureNotSupportedException fnsEx)
+                {
+                    Console.WriteLine(fnsEx.Message);
+                    return;
+                }
+                catch (PermissionException pEx)
+                {
+                    Console.WriteLine(pEx.Message);
+                    await DisplayAlert("Adgang til lokation mangler", "åben venligst indstillingerne og tillad at TELVIDEX app'en har adgang til din lokation ved brug.", "OK");
+                    return;
+                }
+                catch (NoNetworkException) 
+                {
+                    await DisplayAlert("Ingen netværksforbindelse", "Tjek forbindelsen til internettet og prøv at sende data igen. Hvis du forlader siden uden at trykke 'Udfør' igen,  vil al data forsvinde.", "OK - Det er forstået");
+                    return;
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine(ex.Message);
+                    await DisplayAlert("Fejl", $"{ex.Message}", "OK");
+                    return;
+                }
+                finally
+                {
                     await Navigation.PopModalAsync(true);
                 }
                 await Navigation.PopAsync(true);

@@ -39,7 +39,7 @@ namespace ValleBex.Model
                 if (Signature is not null)
                     return true;
 
-                if (ScannedBarcodes.Any(x => x.IsScanned))
+                if (ScannedBarcodes is not null && ScannedBarcodes.Any(x => x.IsScanned))
                     return true;
 
                 return false;

@@ -15,6 +15,7 @@ namespace ValleBex.Services
         public void UpdateDeliveryData(DeliveryDataPackage newPackage)
         {
             CurrentDeliveryDataPackage = newPackage;
+            OnDeliveryDataChanged(newPackage);
         }
 
         protected virtual void OnDeliveryDataChanged(DeliveryDataPackage e)

@@ -35,6 +35,7 @@ namespace ValleBex.ViewModels
             int colliesWithDamage = CurrentDeliveryDataPackage.ScannedBarcodes.Where(i => i.DefectPackageImage is not null).Count();
             int numberOfItemsScanned = CurrentDeliveryDataPackage.ScannedBarcodes.Where(i => i.IsScanned).Count();
 
+            SignFor = "Modtagelse af {0} pakker";
             if (numberOfItemsScanned == 1)
             {
                 SignFor = "Modtagelse af {0} pakke";
@@ -51,10 +52,10 @@ namespace ValleBex.ViewModels
             
             if (ShowCommentText)
             {
-                SignFor += "\r\n\r\n" + App.CurrentDeliveryDataPackage.Comment;
+                SignFor += "\r\n\r\n{2}";
             }
 
-            SignFor = string.Format(SignFor, numberOfItemsScanned, colliesWithDamage);
+            SignFor = string.Format(SignFor, numberOfItemsScanned, colliesWithDamage, App.CurrentDeliveryDataPackage.Comment);
 
         }
 
@@ -76,11 +77,11 @@ namespace ValleBex.ViewModels
         private async Task<ImageSource> TakeScreenshot()
         {
             IScreenshotResult screenshot = await Screenshot.Default.CaptureAsync();
-            Stream stream = await screenshot.OpenReadAsync(ScreenshotFormat.Jpeg, 40);
-            
-            ImageSource screenCapture = ImageSource.FromStream(() => stream);
+            using Stream stream = await screenshot.OpenReadAsync(ScreenshotFormat.Jpeg, 40);
 
-            string saveLocation = Path.Combine(FileSystem.CacheDirectory, PakkeHelper.SignatureFileName);
+            string saveLocation = Path.Combine(FileSystem.CacheDirectory, _deliveryService.CurrentDeliveryDataPackage.RouteStop.DeliveryID + PakkeHelper.SignatureFileName);
+
+            ImageSource screenCapture = ImageSource.FromFile(saveLocation);
 
             using (FileStream fileStream = File.Create(saveLocation))
             {

@@ -33,7 +33,7 @@ namespace ValleBex.Helper
                     IImage padlock1_cd = PlatformImage.FromStream(sourceStream);
                     var resizedImage = padlock1_cd.Downsize(maxWidthOrHeight: 1280, disposeOriginal: true);
                     
-                    using (FileStream localFileStream = File.OpenWrite(localFilePath))
+                    using (FileStream localFileStream = File.Create(localFilePath))
                     {
                         await resizedImage.AsStream(ImageFormat.Jpeg).CopyToAsync(localFileStream);
                         double mb_size = localFileStream.Length / 1048576.0; // that is in megabytes
@@ -108,10 +108,10 @@ namespace ValleBex.Helper
                 var response = await client.ExecuteAsync(request);
                 if (response.StatusCode != HttpStatusCode.OK)
                 {
-                    return true;
+                    return false;
                 }
                 Console.WriteLine(response.Content);
-                return false;
+                return true;
             }
             catch (Exception e)
             {
@@ -134,8 +134,8 @@ namespace ValleBex.Helper
             var dto = Newtonsoft.Json.JsonConvert.SerializeObject(delivery);
             request.AddParameter("application/json", dto, ParameterType.RequestBody);
 
-            client.Execute(request);
-            return true;
+            var response = client.Execute(request);
+            return response.StatusCode == HttpStatusCode.OK;
         }
     }
 }

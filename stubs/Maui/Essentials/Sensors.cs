@@ -1,5 +1,6 @@
 // Stand-in of MAUI Essentials' Microsoft.Maui.Devices.Sensors (not served for plain .NET): Geolocation gives the text
-// device's position (after the location permission, as MAUI checks it); Geocoding has no geocoder: no locations.
+// device's position (after the location permission, as MAUI checks it), or null when the device has none, as MAUI does;
+// Geocoding has no geocoder: no locations.
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.TextDevice;
 
@@ -48,7 +49,7 @@ public static class Geolocation
 		public async Task<Location> GetLocationAsync()
 		{
 			await Permissions.EnsureGrantedAsync<Permissions.LocationWhenInUse>();
-			return new Location(Phone.Latitude, Phone.Longitude);
+			return Phone.HasLocation ? new Location(Phone.Latitude, Phone.Longitude) : null;
 		}
 	}
 }

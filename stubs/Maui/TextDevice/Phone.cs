@@ -47,9 +47,10 @@ internal static class Phone
 		NetworkChanged?.Invoke();
 	}
 
-	/// <summary>The phone's position (Copenhagen unless --location or `location` says otherwise).</summary>
+	/// <summary>The phone's position (Copenhagen unless --location or `location` says otherwise); none after `location none`.</summary>
 	public static double Latitude { get; set; } = 55.6761;
 	public static double Longitude { get; set; } = 12.5683;
+	public static bool HasLocation { get; set; } = true;
 
 	/// <summary>Permission names (as Permissions' classes are named: LocationWhenInUse, Camera, ...) that the user denies.</summary>
 	public static HashSet<string> DeniedPermissions { get; } = new(StringComparer.OrdinalIgnoreCase);
@@ -107,6 +108,7 @@ internal static class Phone
 		NetworkOn = true;
 		Latitude = latitude ?? 55.6761;
 		Longitude = longitude ?? 12.5683;
+		HasLocation = true;
 		DeniedPermissions.Clear();
 		Out = output;
 		lock (Questions)

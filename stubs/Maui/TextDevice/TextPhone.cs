@@ -316,8 +316,11 @@ public sealed partial class TextPhone
 				break;
 			case "location":
 				var parts = rest.Split(new[] { ' ', ',' }, StringSplitOptions.RemoveEmptyEntries);
+				Phone.HasLocation = rest != "none";
+				if (!Phone.HasLocation)
+					break;
 				if (parts.Length != 2)
-					throw new DeviceError("location LAT LON");
+					throw new DeviceError("location LAT LON | none");
 				Phone.Latitude = Number(parts[0]);
 				Phone.Longitude = Number(parts[1]);
 				break;
