@@ -54,7 +54,6 @@ public partial class App : Application
 
     private void OnLogout(object sender, EventArgs e)
     {
-        SecureStorage.RemoveAll();
         MessagingCenter.Send(this, "LogOut");
     }
 }

@@ -12,7 +12,12 @@ public partial class HeaderControl : ContentView
 		InitializeComponent();
         lblUserName.Text = Preferences.Get("username", "(ukendt)");
 
-        Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
+        Loaded += (sender, e) =>
+        {
+            Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
+            imgConnectionStatus.Source = Connectivity.NetworkAccess == NetworkAccess.None ? "not_connected" : "connected";
+        };
+        Unloaded += (sender, e) => Connectivity.ConnectivityChanged -= Connectivity_ConnectivityChanged;
     }
 
     protected override void OnApplyTemplate()

@@ -133,7 +133,11 @@ public partial class PausePage : ContentPage
         {
             try
             {
-                await RouteHelper.SavePause(RouteId, pauseStart, pauseEnd);
+                if (!await RouteHelper.SavePause(RouteId, pauseStart, pauseEnd))
+                {
+                    await DisplayAlert("Fejl", "Pausen blev ikke gemt", "OK");
+                    return;
+                }
 
                 string message = $"Du skal holde pause kl. {pauseStart.ToShortTimeString()} i {minutes} minutter";
                 ReminderHelper.SetReminder("Pause", message, RouteId, pauseStart.AddMinutes(-10));

@@ -83,11 +83,26 @@ public partial class RouteOverviewPage : ContentPage
     }
     private async Task RouteListView_Refreshing()
     {
-        await RouteHelper.FetchAllUsersRouteStops();
-        this.routeStopList = new ObservableCollection<RouteStop>(RouteHelper.AllRouteStops);
-        await GroupRoutesByDateAndRouteRef();
-        RouteListView.IsRefreshing = false;
-        IsBusy = false;
+        try
+        {
+            await RouteHelper.FetchAllUsersRouteStops();
+            this.routeStopList = new ObservableCollection<RouteStop>(RouteHelper.AllRouteStops);
+            await GroupRoutesByDateAndRouteRef();
+        }
+        catch (NoNetworkException)
+        {
+            headerControl.SetNoConnection();
+            await DisplayAlert("", $"Ingen forbindelse til internettet", "OK");
+        }
+        catch (Exception ex)
+        {
+            await DisplayAlert("Fejl", ex.Message, "OK");
+        }
+        finally
+        {
+            RouteListView.IsRefreshing = false;
+            IsBusy = false;
+        }
     }
     private async Task GroupRoutesByDateAndRouteRef()
     {
@@ -113,10 +128,11 @@ public partial class RouteOverviewPage : ContentPage
 
             this.RouteListView.ItemsSource = routelist;
         }
-        catch (Exception ec)
+        catch (Exception ec) when (ec is not NoNetworkException)
         {
             Dictionary<string, string> error = new Dictionary<string, string>();
             error.Add("Exception", ec.Message);
+            await DisplayAlert("Fejl", ec.Message, "OK");
         }
     }
     private async void OnItemTapped(object sender, ItemTappedEventArgs e)

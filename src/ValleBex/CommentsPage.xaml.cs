@@ -63,7 +63,11 @@ public partial class CommentsPage : ContentPage
     {
         try
         {
-            await RouteHelper.WriteComment(CurrentRouteStop, this.txtNewComment.Text);
+            if (!await RouteHelper.WriteComment(CurrentRouteStop, this.txtNewComment.Text))
+            {
+                await DisplayAlert("Fejl", "Beskeden blev ikke sendt", "OK");
+                return;
+            }
             this.txtNewComment.Text = string.Empty;
             await BindComments();
         }

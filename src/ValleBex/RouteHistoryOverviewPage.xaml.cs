@@ -34,7 +34,7 @@ public partial class RouteHistoryOverviewPage : ContentPage
             RouteListView.RefreshCommand = new Command(async () =>
             {
                 RouteListView.IsRefreshing = true;
-                RouteListView_Refreshing();
+                await RouteListView_Refreshing();
                 RouteListView.IsRefreshing = false;
             });
 
@@ -61,13 +61,19 @@ public partial class RouteHistoryOverviewPage : ContentPage
         await Navigation.PopAsync();
     }
 
-    private async void RouteListView_Refreshing()
+    private async Task RouteListView_Refreshing()
     {
+        try
+        {
+            await RouteHelper.LoadHistoricRoutes();
 
-        await RouteHelper.LoadHistoricRoutes();
-
-        routeList = new ObservableCollection<HistoricRoute>(RouteHelper.HistoricRoutes);
-        RouteListView.ItemsSource = routeList;
+            routeList = new ObservableCollection<HistoricRoute>(RouteHelper.HistoricRoutes);
+            RouteListView.ItemsSource = routeList;
+        }
+        catch (NoNetworkException)
+        {
+            await DisplayAlert("", "Ingen forbindelse til internettet", "OK");
+        }
 
         IsBusy = false;
     }

@@ -224,7 +224,7 @@ namespace ValleBex
       {
         if (Settings.IsChauffeur)
         {
-          var uri = new Uri(string.Format(ApiModel.URI + "Rute/Get?username={0}&password={1}", username, TELVIDEXHelper.Hash(password)));
+          var uri = new Uri(string.Format(ApiModel.URI + "Rute/Get?username={0}&password={1}", Uri.EscapeDataString(username), Uri.EscapeDataString(TELVIDEXHelper.Hash(password))));
           try
           {
             var httpClient = new HttpClient();

@@ -8,9 +8,9 @@ namespace ValleBex.Tests;
 public class DeliveryJobsTests
 {
 	/// <summary>The server with route 5001 (today's "Rute 11 Holbæk") past its picklist, so its stops open.</summary>
-	static async Task<PhoneRun> Start(Func<Microsoft.AspNetCore.Http.HttpRequest, bool> networkDrops = null)
+	static async Task<PhoneRun> Start(Func<Microsoft.AspNetCore.Http.HttpContext, bool> answer = null)
 	{
-		var run = await PhoneRun.StartAsync(networkDrops);
+		var run = await PhoneRun.StartAsync(answer);
 		lock (run.State.Lock) run.State.Route(5001)!.LaveringsStatus = 5;
 		return run;
 	}
@@ -68,24 +68,26 @@ public class DeliveryJobsTests
 	}
 
 	[Fact]
-	public async Task Messages_show_the_offices_and_a_written_one_is_sent_and_listed()
+	public async Task Messages_show_the_offices_and_a_written_one_is_sent_and_listed_and_one_the_server_refuses_is_kept()
 	{
-		await using var run = await Start();
+		await using var run = await Start(FailOnce("WriteComment"));
+		lock (run.State.Lock) run.State.UserByName("kurt")!.Password = "k&rt+1#2";
 
-		var screen = run.Run(Open("Jens Jensen", "tap xComments", "type txtNewComment Jeg er der om 10 min", "tap btnAddComment", "back"));
+		var screen = run.Run(LogIn("kurt", "k&rt+1#2", "item RouteListView 0", "tap \"Jens Jensen\"",
+			"tap xComments", "type txtNewComment Jeg er der om 10 min", "tap btnAddComment", "ok", "tap btnAddComment", "back"));
 
+		Assert.Contains("? alert: Fejl / Beskeden blev ikke sendt", screen);
 		Assert.Contains("\"Kontoret\" | \"Husk at tage emballagen med retur.\"", screen);
 		Assert.Matches("\\[0\\] .*\"kurt\" \\| \"Jeg er der om 10 min\"", Tail(screen, "== CommentsPage"));
 		Assert.Contains("xComments: \"Beskeder fra kontoret (2)\"", Tail(screen, "== DeliveryPage"));
 		lock (run.State.Lock)
-			Assert.Contains(run.State.Messages, m => m.DeliveryID == "D1001" && m.Comment == "Jeg er der om 10 min" && !m.FromOffice);
+			Assert.Single(run.State.Messages, m => !m.FromOffice && m.DeliveryID == "D1001" && m.Comment == "Jeg er der om 10 min");
 	}
 
 	[Fact]
 	public async Task Completing_a_delivery_refuses_a_missing_signature_keeps_its_data_when_the_network_drops_then_sends_20_for_each_package()
 	{
-		var drops = 1;
-		await using var run = await Start(request => request.Path.Value.Contains("UploadFile") && drops-- > 0);
+		await using var run = await Start(FailOnce("UploadFile", networkDrops: true));
 
 		var screen = run.Run(Open("Jens Jensen", new[] { "tap btnCompleteDelivery" }
 			.Concat(Event(0)).Concat(Scan("P100101", "P100102"))

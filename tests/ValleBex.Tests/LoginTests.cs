@@ -17,6 +17,9 @@ public class LoginTests
 		Assert.Contains("? alert: Ugyldigt login", screen);
 		Assert.Contains("== RouteOverviewPage", screen);
 		Assert.Contains("\"Rute 11 Holbæk\"", screen);
+		var settings = File.ReadAllText(Path.Combine(Microsoft.Maui.TextDevice.Phone.DataDirectory, "preferences.json"));
+		Assert.DoesNotContain("kurt123", settings);
+		Assert.DoesNotContain("Basic ", settings);
 	}
 
 	[Fact]
@@ -52,13 +55,16 @@ public class LoginTests
 		await using var run = await PhoneRun.StartAsync();
 		string Day(int id) => run.State.Route(id).Date.ToString("dd.MM.yyyy");
 
-		var screen = run.Run(LogIn("kurt", "kurt123", "refresh RouteListView", "show", "tap btnGoBack", "Nej", "tap btnGoBack", "Ja"));
+		var screen = run.Run(LogIn("kurt", "kurt123", "refresh RouteListView", "show", "network off", "refresh RouteListView", "ok",
+			"network on", "tap btnGoBack", "Nej", "tap btnGoBack", "Ja"));
 
 		var overview = Tail(screen, "== RouteOverviewPage");
 		Assert.Contains($"[0] \"Rute 11 Holbæk\" | \"{Day(5001)}\" | \"Start:\" | \"07.00\" | \"Slut:\" | \"15.30\" | \"Antal stop:\" | \"4\"\n", overview);
 		Assert.Contains($"[1] \"Rute 12 Holbæk\" | \"{Day(5002)}\" | \"Start:\" | \"07.30\" | \"Slut:\" | \"14.00\" | \"Antal stop:\" | \"3\"\n", overview);
 		Assert.Contains("ListView RouteListView: 2 items\n", overview);
-		Assert.DoesNotContain("[refreshing]", screen);
+		Assert.DoesNotContain("[refreshing]", After(screen, "refresh RouteListView"));
+		Assert.Contains("? alert: Ingen forbindelse til internettet", Tail(screen, "> network off"));
+		Assert.DoesNotContain("[refreshing]", Tail(screen, "> ok"));
 		Assert.Contains("Button btnHistory: \"Rutehistorik\"", overview);
 		Assert.Contains("Button btnQuickScan: \"Pakke opslag\"", overview);
 		Assert.Equal(2, screen.Split("? alert: Log af / Er du sikker på at du vil logge af?").Length - 1);
@@ -71,8 +77,8 @@ public class LoginTests
 	{
 		await using var run = await PhoneRun.StartAsync();
 
-		var screen = run.Run(LogIn("mette", "mette123", "network off", "network on", "item RouteListView 0",
-			"tap \"Logget ind som\"", "cancel", "show", "tap \"Logget ind som\"", "ok"));
+		var screen = run.Run(LogIn("mette", "mette123", "item RouteListView 0", "back", "item RouteListView 0", "back",
+			"network off", "network on", "item RouteListView 0", "tap \"Logget ind som\"", "cancel", "show", "tap \"Logget ind som\"", "ok"));
 
 		Assert.Contains("Label lblUserName: \"mette\"", screen);
 		Assert.Contains("Image imgConnectionStatus: not_connected", Tail(screen, "> network off"));
@@ -80,6 +86,10 @@ public class LoginTests
 		Assert.Contains("== RouteDetailsPage", Tail(screen, "> cancel"));
 		Assert.Contains("? alert: Log af? / Er du sikker på at du vil logge af?", Tail(screen, "> cancel"));
 		Assert.StartsWith("== MainPage", Tail(screen, "== "));
+		// the headers of the pages left no longer follow the network
+		var handlers = (Delegate)typeof(Microsoft.Maui.Networking.Connectivity)
+			.GetField("ConnectivityChanged", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+		Assert.DoesNotContain(handlers.GetInvocationList(), handler => handler.Target is HeaderControl);
 		Assert.StartsWith("== MainPage", run.Run("show"));
 	}
 

@@ -11,7 +11,7 @@ public class LookupAndWarehouseTests
 	{
 		await using var run = await PhoneRun.StartAsync();
 
-		var screen = run.Run([.. Login("kurt"), "tap btnHistory", "item RouteListView 0"]);
+		var screen = run.Run([.. Login("kurt"), "tap btnHistory", "item RouteListView 0", "back", "network off", "refresh RouteListView", "ok"]);
 
 		var history = After(screen, "tap btnHistory");
 		Assert.Contains("ListView RouteListView: 2 items", history);
@@ -22,6 +22,7 @@ public class LookupAndWarehouseTests
 		Assert.Contains("ListView RouteListView: 2 items", stops);
 		Assert.Contains("[0] \"1\" | \"Bent Mikkelsen\" | \"Slotsvej 4\" | \"4300 Holbæk\"", stops);
 		Assert.Contains("[1] \"2\" | \"Anne Kjær\" | \"Stenhusvej 20\" | \"4300 Holbæk\"", stops);
+		Assert.Contains("? alert: Ingen forbindelse til internettet", After(screen, "refresh RouteListView"));
 	}
 
 	[Fact]

@@ -17,9 +17,9 @@ public class OfflineQueueTests
 			"network off", "tap btnComplete", "ok" })
 		.ToArray());
 
-	static async Task<PhoneRun> StartAsync(Func<Microsoft.AspNetCore.Http.HttpRequest, bool> networkDrops = null)
+	static async Task<PhoneRun> StartAsync(Func<Microsoft.AspNetCore.Http.HttpContext, bool> answer = null)
 	{
-		var run = await PhoneRun.StartAsync(networkDrops);
+		var run = await PhoneRun.StartAsync(answer);
 		run.State.Route(5001).LaveringsStatus = 5;
 		return run;
 	}
@@ -29,9 +29,9 @@ public class OfflineQueueTests
 	{
 		// the network flickers off and on while the first upload is under way: the queue is still sent once
 		var flickers = 1;
-		await using var run = await StartAsync(request =>
+		await using var run = await StartAsync(context =>
 		{
-			if (request.Path.Value.Contains("UploadFile") && flickers-- > 0)
+			if (context.Request.Path.Value.Contains("UploadFile") && flickers-- > 0)
 			{
 				Microsoft.Maui.TextDevice.Phone.SetNetwork(false);
 				Microsoft.Maui.TextDevice.Phone.SetNetwork(true);

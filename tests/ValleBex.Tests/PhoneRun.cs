@@ -20,21 +20,15 @@ public sealed class PhoneRun : IAsyncDisposable
 
 	public Api.State State => Api.Server.StateOf(server);
 
-	/// <summary>Starts the server; a request for which <paramref name="networkDrops"/> is true is lost, and the phone's
-	/// network goes off with it.</summary>
-	public static async Task<PhoneRun> StartAsync(Func<HttpRequest, bool> networkDrops = null)
+	/// <summary>Starts the server; a request that <paramref name="answer"/> answers itself (true) goes no further.</summary>
+	public static async Task<PhoneRun> StartAsync(Func<HttpContext, bool> answer = null)
 	{
 		var server = Api.Server.Create(new[] { "--urls", "http://127.0.0.1:0" });
-		if (networkDrops != null)
+		if (answer != null)
 			server.Use(async (context, next) =>
 			{
-				if (!networkDrops(context.Request))
+				if (!answer(context))
 					await next();
-				else
-				{
-					Phone.SetNetwork(false);
-					context.Response.StatusCode = 503;
-				}
 			});
 		await server.StartAsync();
 		ApiModel.URI = Api.Server.BaseUrl(server) + "/api/";
@@ -48,6 +42,23 @@ public sealed class PhoneRun : IAsyncDisposable
 		var code = new TextPhone(new StringReader(string.Join("\n", commands)), output, data).Run(MauiProgram.CreateMauiApp());
 		Assert.True(code == 0, output.ToString());
 		return output.ToString();
+	}
+
+	/// <summary>The first request whose path holds <paramref name="path"/> fails with 500, or, when the network drops, is
+	/// lost with the phone's network.</summary>
+	public static Func<HttpContext, bool> FailOnce(string path, bool networkDrops = false)
+	{
+		var failed = false;
+		return context =>
+		{
+			if (failed || !context.Request.Path.Value.Contains(path))
+				return false;
+			failed = true;
+			if (networkDrops)
+				Phone.SetNetwork(false);
+			context.Response.StatusCode = networkDrops ? 503 : 500;
+			return true;
+		};
 	}
 
 	/// <summary>A small JPEG in a fresh temp folder: the path that the camera or gallery question is answered with.</summary>

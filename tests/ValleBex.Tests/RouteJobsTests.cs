@@ -95,16 +95,17 @@ public class RouteJobsTests
 	}
 
 	[Fact]
-	public async Task A_break_is_saved_on_the_server_with_a_reminder_10_minutes_before_shown_again_and_moved_with_its_reminder()
+	public async Task A_break_is_saved_on_the_server_with_a_reminder_10_minutes_before_shown_again_and_moved_with_its_reminder_and_a_refused_save_says_so()
 	{
-		await using var run = await PhoneRun.StartAsync();
+		await using var run = await PhoneRun.StartAsync(FailOnce("Pause/Save"));
 		var day = run.State.Route(5002).Date;
 
-		var screen = run.Run(Kurt("item RouteListView 1", "tap btnOpenPausePage",
-			"time tpPauseStart 12:00", "slide slLength 9", "tap btnUpdate", "ok", "ok", "tap btnOpenPausePage", "show",
+		var screen = run.Run(Kurt("item RouteListView 1", "tap btnOpenPausePage", "time tpPauseStart 12:00", "slide slLength 9",
+			"tap btnUpdate", "ok", "ok", "tap btnUpdate", "ok", "ok", "tap btnOpenPausePage", "show",
 			"time tpPauseStart 12:30", "tap btnUpdate", "ok", "ok", "wait 172800"));
 
 		Assert.Contains("? alert: Gem pausen? / Ønsker du at gemme pausen?", screen);
+		Assert.Contains("? alert: Fejl / Pausen blev ikke gemt", screen);
 		Assert.Contains($"* notification 5002 scheduled for {day:yyyy-MM-dd} 11:50: Pause: Du skal holde pause kl.", screen);
 		Assert.Matches("btnOpenPausePage: \"Pause fra 12[:.]00 til 12[:.]45\"", screen);
 		var pause = Tail(screen, "> show");

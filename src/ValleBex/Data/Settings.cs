@@ -37,8 +37,8 @@ public static class Settings
     }
     public static string Password
     {
-        get => AppSettings.GetValueOrDefault("password_key", string.Empty);
-        set => AppSettings.AddOrUpdateValue("password_key", value);
+        get => Microsoft.Maui.Storage.SecureStorage.Default.GetAsync("password_key").GetAwaiter().GetResult() ?? string.Empty;
+        set => Microsoft.Maui.Storage.SecureStorage.Default.SetAsync("password_key", value).GetAwaiter().GetResult();
     }
     public static int UserID
     {
@@ -52,8 +52,8 @@ public static class Settings
     }
     public static string BasicAuthHeader
     {
-        get => Microsoft.Maui.Storage.Preferences.Get("basicAuthHeader", String.Empty);
-        set => Microsoft.Maui.Storage.Preferences.Set("basicAuthHeader", value);
+        get => Microsoft.Maui.Storage.SecureStorage.Default.GetAsync("basicAuthHeader").GetAwaiter().GetResult() ?? String.Empty;
+        set => Microsoft.Maui.Storage.SecureStorage.Default.SetAsync("basicAuthHeader", value).GetAwaiter().GetResult();
     }
     public static int LicenseID
     {

@@ -43,7 +43,7 @@ namespace ValleBex.Helper
 				using (HttpClient myClient = new HttpClient())
 				{
 
-				var uri = new Uri(String.Format(ApiModel.URI + "Rute/GetComments?username={0}&password={1}&deliveryid={2}", Settings.Username, Settings.Password, routestop.DeliveryID));
+				var uri = new Uri(String.Format(ApiModel.URI + "Rute/GetComments?username={0}&password={1}&deliveryid={2}", Uri.EscapeDataString(Settings.Username), Uri.EscapeDataString(Settings.Password), routestop.DeliveryID));
 				String JSON;
 				JSON = await myClient.GetStringAsync(uri);
 
@@ -59,7 +59,7 @@ namespace ValleBex.Helper
 
             using (HttpClient myClient = new HttpClient())
             {
-                var uri = new Uri(String.Format(ApiModel.URI + "Pause/Get?username={0}&password={1}&routeId={2}", Settings.Username, Settings.Password, routeId));
+                var uri = new Uri(String.Format(ApiModel.URI + "Pause/Get?username={0}&password={1}&routeId={2}", Uri.EscapeDataString(Settings.Username), Uri.EscapeDataString(Settings.Password), routeId));
                 String JSON;
                 JSON = await myClient.GetStringAsync(uri);
 
@@ -83,8 +83,8 @@ namespace ValleBex.Helper
                 data.Add("PauseStartTicks", pauseStart.Ticks.ToString());
                 data.Add("PauseEndTicks", pauseEnd.Ticks.ToString());
                 var uri = new Uri(ApiModel.URI + "Pause/Save");
-                await myClient.PostAsync(uri, new StringContent(data.ToString(), Encoding.UTF8, "application/Json"));
-                return true;
+                var response = await myClient.PostAsync(uri, new StringContent(data.ToString(), Encoding.UTF8, "application/Json"));
+                return response.IsSuccessStatusCode;
             }
 
         }
@@ -103,9 +103,9 @@ namespace ValleBex.Helper
                 data.Add("DeliveryId", routestop.DeliveryID);
 
                 var uri = new Uri(ApiModel.URI + "Rute/WriteComment");
-                await myClient.PostAsync(uri, new StringContent(data.ToString(), Encoding.UTF8, "application/json"));
+                var response = await myClient.PostAsync(uri, new StringContent(data.ToString(), Encoding.UTF8, "application/json"));
+                return response.IsSuccessStatusCode;
             }
-            return true;
 
         }
 
@@ -179,7 +179,7 @@ namespace ValleBex.Helper
             if (Connectivity.NetworkAccess != NetworkAccess.None)
             {
                 var client = new RestClient(ApiModel.URI);
-                var request = new RestRequest("Rute/Get?username=" + Settings.Username + "&password=" + TELVIDEXHelper.Hash(Settings.Password));
+                var request = new RestRequest("Rute/Get?username=" + Uri.EscapeDataString(Settings.Username) + "&password=" + Uri.EscapeDataString(TELVIDEXHelper.Hash(Settings.Password)));
 
                 var response = await client.ExecuteAsync(request);
 

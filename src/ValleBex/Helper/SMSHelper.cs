@@ -24,7 +24,7 @@ public static class SMSHelper
         }
 
         var bytes = Encoding.Default.GetBytes(message);
-        message = Encoding.UTF8.GetString(bytes);
+        message = Uri.EscapeDataString(Encoding.UTF8.GetString(bytes));
         message += "&utf8=1";
 
         var resource = $"sms/?username=YOUR_SMS_USERNAME&password=YOUR_SMS_PASSWORD&recipient=+{mobile}&from=TELVIDEX&message={message}";

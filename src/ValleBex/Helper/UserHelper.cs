@@ -20,7 +20,7 @@ public static class UserHelper
         password = TELVIDEXHelper.Hash(password);
 
         var client = new RestSharp.RestClient(ApiModel.URI);
-        var request = new RestSharp.RestRequest("User/SignIn?username=" + username + "&password=" + password, RestSharp.Method.Get);
+        var request = new RestSharp.RestRequest("User/SignIn?username=" + Uri.EscapeDataString(username) + "&password=" + Uri.EscapeDataString(password), RestSharp.Method.Get);
         var response = client.Execute(request);
 
         if (response.StatusCode == HttpStatusCode.OK)
@@ -58,7 +58,7 @@ public static class UserHelper
         password = TELVIDEXHelper.Hash(password);
 
         var client = new RestSharp.RestClient(ApiModel.URI);
-        var request = new RestSharp.RestRequest("User/SignIn?username=" + username + "&password=" + password, RestSharp.Method.Get);
+        var request = new RestSharp.RestRequest("User/SignIn?username=" + Uri.EscapeDataString(username) + "&password=" + Uri.EscapeDataString(password), RestSharp.Method.Get);
         var response = client.Execute(request);
 
         if (response.StatusCode == HttpStatusCode.OK)

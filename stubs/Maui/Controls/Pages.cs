@@ -75,6 +75,7 @@ public class Page : VisualElement
 		if (HasAppeared)
 			return;
 		HasAppeared = true;
+		SendLoaded(this, true);
 		OnAppearing();
 		ChildPage?.SendAppearing();
 	}
@@ -87,6 +88,17 @@ public class Page : VisualElement
 		HasAppeared = false;
 		ChildPage?.SendDisappearing();
 		OnDisappearing();
+		SendLoaded(this, false);
+	}
+
+	/// <summary>Loaded or Unloaded for the element and the elements in it, up to the pages inside it, which load with
+	/// their own appearing.</summary>
+	static void SendLoaded(Element element, bool loaded)
+	{
+		(element as VisualElement)?.SendLoaded(loaded);
+		foreach (var child in element.Children.ToList())
+			if (child is not Page)
+				SendLoaded(child, loaded);
 	}
 
 	/// <summary>The hardware back button on this page: OnBackButtonPressed; when that is false, the page is popped as

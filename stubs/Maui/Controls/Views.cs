@@ -51,6 +51,13 @@ public class VisualElement : NavigableElement, IAnimatable
 
 	public bool IsFocused { get => Get<bool>(); private set => Set(value); }
 
+	/// <summary>Raised as the page the element is on comes into view and goes out of it (Page.SendAppearing and
+	/// SendDisappearing).</summary>
+	public event EventHandler Loaded;
+	public event EventHandler Unloaded;
+
+	internal void SendLoaded(bool loaded) => (loaded ? Loaded : Unloaded)?.Invoke(this, EventArgs.Empty);
+
 	public event EventHandler<FocusEventArgs> Focused;
 	public event EventHandler<FocusEventArgs> Unfocused;
 
