@@ -277,9 +277,14 @@ public partial class DLScannerPage : ContentPage
             }
            
         }
+        catch (NoNetworkException)
+        {
+            await DisplayAlert("", "Ingen forbindelse til internettet", "OK");
+        }
         catch (Exception ex)
         {
             Console.WriteLine(ex.Message);
+            await DisplayAlert("Fejl", ex.Message, "OK");
         }
         finally
         {
@@ -362,6 +367,12 @@ public partial class DLScannerPage : ContentPage
     // Popup gav en værdi retur der skal ændres.
     private async void Popup_ValueChanged(object sender, ValueChangedEventArgs e)
     {
+        if (Connectivity.NetworkAccess == NetworkAccess.None)
+        {
+            await DisplayAlert("Ingen netværk", "Der er ingen forbindelse til internettet", "OK");
+            return;
+        }
+
         CultureInfo culture = CultureInfo.CreateSpecificCulture("da-DK");
 
         // Opdater hubstatus.

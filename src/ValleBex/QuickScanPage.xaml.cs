@@ -71,7 +71,15 @@ public partial class QuickScanPage : ContentPage
     {
         
        
-        CurrentDelivery = await Helper.DeliveryHelper.GetDelivery(result);
+        try
+        {
+            CurrentDelivery = await Helper.DeliveryHelper.GetDelivery(result);
+        }
+        catch (NoNetworkException)
+        {
+            await DisplayAlert("", "Ingen forbindelse til internettet", "OK");
+            return;
+        }
         
         if (CurrentDelivery != null)
         {
@@ -93,14 +101,14 @@ public partial class QuickScanPage : ContentPage
                 scanDamagedButton.IsVisible = true;
             });
 
-            Location? location = await Geolocation.GetLastKnownLocationAsync();
-            if (location == null)
-            {
-                location = new Location(0, 0);
-            }
-               
             try
             {
+                Location? location = await Geolocation.GetLastKnownLocationAsync();
+                if (location == null)
+                {
+                    location = new Location(0, 0);
+                }
+
                 await Helper.PakkeHelper.InsertStatus(new DeliveryPakkeStatus(CurrentDelivery.PakkeId, "91",Helper.TELVIDEXHelper.SerializeDate(DateTime.Now),string.Empty,string.Empty,Data.Settings.Username, ((int)0).ToString(),string.Empty,string.Empty,
                   location.Latitude.ToString().Replace(",", "."), location.Longitude.ToString().Replace(",", "."),true));
             }
@@ -147,8 +155,14 @@ public partial class QuickScanPage : ContentPage
         await MopupService.Instance.PushAsync(popup);
     }
 
-    private void Popup_ValueChanged(object? sender, ValueChangedEventArgs e)
+    private async void Popup_ValueChanged(object? sender, ValueChangedEventArgs e)
     {
+        if (Connectivity.NetworkAccess == NetworkAccess.None)
+        {
+            await DisplayAlert("Ingen netværk", "Der er ingen forbindelse til internettet", "OK");
+            return;
+        }
+
         var culture = CultureInfo.CreateSpecificCulture("da-DK");
         if(e.ChangeValueType == ChangeValueType.Volume)
         {
@@ -189,13 +203,24 @@ public partial class QuickScanPage : ContentPage
             await this.DisplayAlert("Tilladelse mangler", "Vi mangler tilladelse til at bruge dit kamera", "Ok");
             return;
         }
-        var photo = await MediaPicker.CapturePhotoAsync();
-        if (photo != null)
+        try
         {
-            var filePath = await Helper.PakkeHelper.UploadPhoto(CurrentDelivery.PakkeId, photo);
+            var photo = await MediaPicker.CapturePhotoAsync();
+            if (photo != null)
+            {
+                var filePath = await Helper.PakkeHelper.UploadPhoto(CurrentDelivery.PakkeId, photo);
 
-            await Helper.PakkeHelper.InsertStatus(new DeliveryPakkeStatus(CurrentDelivery.PakkeId, "80", Helper.TELVIDEXHelper.SerializeDate(DateTime.Now), string.Empty, string.Empty, Data.Settings.Username, ((int)1).ToString(), filePath, System.IO.Path.GetFileName(filePath),
-                location.Latitude.ToString().Replace(",", "."), location.Longitude.ToString().Replace(",", "."), false));
+                await Helper.PakkeHelper.InsertStatus(new DeliveryPakkeStatus(CurrentDelivery.PakkeId, "80", Helper.TELVIDEXHelper.SerializeDate(DateTime.Now), string.Empty, string.Empty, Data.Settings.Username, ((int)1).ToString(), filePath, System.IO.Path.GetFileName(filePath),
+                    location.Latitude.ToString().Replace(",", "."), location.Longitude.ToString().Replace(",", "."), false));
+            }
+        }
+        catch (PermissionException)
+        {
+            await this.DisplayAlert("Tilladelse mangler", "Vi mangler tilladelse til at bruge dit kamera", "Ok");
+        }
+        catch (NoNetworkException)
+        {
+            await DisplayAlert("", "Ingen forbindelse til internettet", "OK");
         }
 
     }

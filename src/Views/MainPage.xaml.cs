@@ -217,6 +217,13 @@ namespace ValleBex
 
     private async void Login(string username, string password)
     {
+      if (Connectivity.NetworkAccess == NetworkAccess.None)
+      {
+        await DisplayAlert("Ingen netværk", "Der er ingen forbindelse til internettet", "OK");
+        xLoginButton.IsEnabled = true;
+        return;
+      }
+
       IsBusy = true;
 
       var navigate = UserHelper.SignIn(username, password);

@@ -12,9 +12,10 @@ public class LoginTests
 
 		var screen = run.Run(
 			"type xUsernameEntry kurt", "type xPasswordEntry forkert", "tap xLoginButton", "ok",
-			"type xPasswordEntry kurt123", "tap xLoginButton");
+			"type xPasswordEntry kurt123", "network off", "tap xLoginButton", "ok", "network on", "tap xLoginButton");
 
 		Assert.Contains("? alert: Ugyldigt login", screen);
+		Assert.Contains("? alert: Ingen netværk", Tail(screen, "> network off"));
 		Assert.Contains("== RouteOverviewPage", screen);
 		Assert.Contains("\"Rute 11 Holbæk\"", screen);
 		var settings = File.ReadAllText(Path.Combine(Microsoft.Maui.TextDevice.Phone.DataDirectory, "preferences.json"));
@@ -115,13 +116,15 @@ public class LoginTests
 		await using var run = await PhoneRun.StartAsync();
 		var buttons = new[] { "btnLookUp", "btnScanReceive", "btnScanReturn", "btnScanDamaged", "btnRunningScan" };
 
-		var screen = run.Run(LogIn("lager", "lager123", buttons.SelectMany(b => new[] { $"tap {b}", "back" }).Append("show").ToArray()));
+		var screen = run.Run(LogIn("lager", "lager123", buttons.SelectMany(b => new[] { $"tap {b}", "back" }).Append("show")
+			.Concat(new[] { "network off", "tap btnLookUp", "back", "ok" }).ToArray()));
 
-		var menu = Tail(screen, "== WarehousePage");
+		var menu = After(screen, "show");
 		foreach (var text in new[] { "Se pakke data", "Scan ankomst", "Scan retur", "Scan emb. defekt", "Scan undervejs" })
 			Assert.Contains($": \"{text}\"", menu);
 		foreach (var header in new[] { "OPSLAG", "ANKOMST", "RETUR", "EMB. DEFEKT", "UNDERVEJS" })
 			Assert.Contains($"Label lblHeader: \"SCAN - {header}\"", screen);
-		Assert.Equal(5, screen.Split("> back\n== WarehousePage").Length - 1);
+		Assert.Equal(6, screen.Split("> back\n== WarehousePage").Length - 1);
+		Assert.Contains("? alert: Ingen forbindelse til internettet", Tail(screen, "> network off"));
 	}
 }

@@ -30,11 +30,18 @@ public class LookupAndWarehouseTests
 	{
 		await using var run = await PhoneRun.StartAsync();
 
-		var screen = run.Run([.. Login("kurt"), "tap btnQuickScan", "scan P110201",
+		var screen = run.Run([.. Login("kurt"), "tap btnQuickScan", "deny LocationWhenInUse", "scan P110101", "allow LocationWhenInUse", "scan P110201",
 			"tap lblWeight", "type txtValue tolv", "tap btnSave", "ok", "type txtValue 12", "tap btnSave",
 			"tap lblVolume", "type txtValue 2", "tap btnSave",
-			"tap scanDamagedButton", PhoneRun.Picture(), "tap txtBarcode", "scan UKENDT"]);
+			"deny Camera", "tap scanDamagedButton", "Ok", "allow Camera", "tap scanDamagedButton", PhoneRun.Picture(),
+			"network off", "tap lblWeight", "type txtValue 3", "tap btnSave", "ok", "tap txtBarcode", "scan P110301", "ok", "network on",
+			"tap txtBarcode", "scan UKENDT"]);
 
+		Assert.Contains("lblRouteRef: \"Rute 12 Holbæk\"", After(screen, "scan P110101"));
+		Assert.Contains("? alert: Tilladelse mangler", After(screen, "tap scanDamagedButton"));
+		var offline = Tail(screen, "> network off");
+		Assert.Contains("? alert: Ingen netværk", offline);
+		Assert.Contains("? alert: Ingen forbindelse til internettet", offline);
 		var found = After(screen, "scan P110201");
 		foreach (var label in new[] { "lblRouteRef: \"Rute 12 Holbæk\"", "lblStopNo: \"2\"", $"lblDeliveryDate: \"{Day(1)}\"",
 			         "lblColli: \"1\"", "lblWeight: \"70,0000 Kg\"", "lblVolume: \"1,5000 M2\"" })
@@ -63,7 +70,8 @@ public class LookupAndWarehouseTests
 			"tap btnScanReturn", "tap txtBarcode", "scan P100201", "tap \"Tilbage\"",
 			"tap btnRunningScan", "tap txtBarcode", "scan P100301", "tap \"Tilbage\"",
 			"tap btnScanDamaged", "tap txtBarcode", "scan P110301", "Knust hjørne", photo,
-			"tap lblWeight", "type txtValue 5", "tap btnSave", "tap lblVolume", "type txtValue 1", "tap btnSave"]);
+			"tap lblWeight", "type txtValue 5", "tap btnSave", "tap lblVolume", "type txtValue 1", "tap btnSave",
+			"network off", "tap lblWeight", "type txtValue 9", "tap btnSave", "ok", "tap txtBarcode", "scan P110301", "ok"]);
 
 		var lookup = After(screen, "scan P100101");
 		Assert.Contains("lblRouteRef: \"Rute 11 Holbæk\"", lookup);
@@ -72,6 +80,9 @@ public class LookupAndWarehouseTests
 		Assert.Contains("? alert: Forkert hub", After(screen, "scan P200101")); // hub 62
 		Assert.Contains("Label: \"IKKE FUNDET\"", After(screen, "scan UKENDT"));
 		Assert.Contains("lblRouteRef: \"Rute 12 Holbæk\"", After(screen, photo));
+		var offline = Tail(screen, "> network off");
+		Assert.Contains("? alert: Ingen netværk", offline);
+		Assert.Contains("? alert: Ingen forbindelse til internettet", offline);
 
 		var s = run.State;
 		Assert.Equal(new[] { ("P100201", 10), ("P100301", 21), ("P110301", 80) }, s.StatusLog.Select(e => (e.PackageId, e.StatusId)));

@@ -31,7 +31,14 @@ public partial class WarehousePage : ContentPage
 			await Permissions.RequestAsync<Permissions.StorageWrite>();
 		}
 
-		await DeliveryStatusHelper.LoadDeliveryStatuses();
+		try
+		{
+			await DeliveryStatusHelper.LoadDeliveryStatuses();
+		}
+		catch (NoNetworkException)
+		{
+			await DisplayAlert("", "Ingen forbindelse til internettet", "OK");
+		}
 
 	}
 
