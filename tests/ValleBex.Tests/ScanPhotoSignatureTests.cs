@@ -136,12 +136,11 @@ public class ScanPhotoSignatureTests
 		Assert.Contains("DrawingView MainSignaturePad: 0 lines", reset);
 		Assert.Contains("? alert: Modtagernavn mangler", screen);
 		Assert.Contains("Image imgSignature: approved_circle", Tail(screen, "> back"));
-		Assert.True(new FileInfo(Path.Combine(Microsoft.Maui.Storage.FileSystem.CacheDirectory, "D1001Signature.jpeg")).Length > 0);
+		var signatureFile = Path.Combine(Microsoft.Maui.Storage.FileSystem.CacheDirectory, "D1001Signature.jpeg");
+		Assert.True(new FileInfo(signatureFile).Length > 0);
 		var package = App.CurrentDeliveryDataPackage;
 		Assert.Equal("Jens Jensen", package.SignatureName);
-		var source = package.Signature.Source;
-		using (var image = source is FileImageSource file ? File.OpenRead(file.File) : await ((StreamImageSource)source).Stream(default))
-			Assert.True(image.ReadByte() >= 0);
+		Assert.Equal(signatureFile, Assert.IsType<FileImageSource>(package.Signature.Source).File);
 		Assert.Equal(56.1, double.Parse(package.Latitude.Replace(',', '.'), CultureInfo.InvariantCulture));
 		Assert.Equal(10.2, double.Parse(package.Longitude.Replace(',', '.'), CultureInfo.InvariantCulture));
 	}
