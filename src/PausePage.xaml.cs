@@ -2,7 +2,7 @@ namespace ValleBex;
 
 using ValleBex.Helper;
 using ValleBex.Model;
-using FitnessIn12Weeks.Helpers;
+using ValleBex.Helpers;
 using Microsoft.Maui.Controls.PlatformConfiguration;
 using Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific;
 

@@ -108,7 +108,7 @@ public partial class RouteOverviewPage : ContentPage
     {
         try
         {
-            var Results = routeStopList.GroupBy(route => route.ActualRouteId)
+            var results = routeStopList.GroupBy(route => route.ActualRouteId)
                                    .Select(stop => new ValleBex.Model.Route
                                    {
                                        RouteRef = stop.First().RouteRef,
@@ -119,7 +119,7 @@ public partial class RouteOverviewPage : ContentPage
                                        EndTime = stop.First().SlutRute,
                                    });
 
-            ObservableCollection<ValleBex.Model.Route> routelist= new ObservableCollection<ValleBex.Model.Route>(Results);
+            ObservableCollection<ValleBex.Model.Route> routelist= new ObservableCollection<ValleBex.Model.Route>(results);
 
             foreach (var item in routelist)
             {
@@ -147,9 +147,9 @@ public partial class RouteOverviewPage : ContentPage
             LaveringsStatus = tappedRoute.LaveringsStatus
         };
 
-        RouteDetailsPage routeStopsOverviewPage = new RouteDetailsPage(clonedRoute);
-        NavigationPage.SetBackButtonTitle(routeStopsOverviewPage, "");
-        await Navigation.PushAsync(routeStopsOverviewPage, true);
+        RouteDetailsPage routeDetailsPage = new RouteDetailsPage(clonedRoute);
+        NavigationPage.SetBackButtonTitle(routeDetailsPage, "");
+        await Navigation.PushAsync(routeDetailsPage, true);
     }
     private async void btnQuickScan_Clicked(object sender, EventArgs e)
     {
@@ -170,8 +170,8 @@ public partial class RouteOverviewPage : ContentPage
             return;
         }
 
-        RouteHistoryOverviewPage routeStopsOverviewPage = new RouteHistoryOverviewPage();
-        await Navigation.PushAsync(routeStopsOverviewPage);
+        RouteHistoryOverviewPage routeHistoryOverviewPage = new RouteHistoryOverviewPage();
+        await Navigation.PushAsync(routeHistoryOverviewPage);
     }
 
     private void RouteListView_ItemTapped(object sender, ItemTappedEventArgs e)

@@ -31,9 +31,9 @@ public partial class BarcodeScanPage : ContentPage
 
         if (App.CurrentDeliveryDataPackage.RouteStop.DeliveryType == 3) 
         {
-            foreach (var Colli in App.CurrentDeliveryDataPackage.ScannedBarcodes)
+            foreach (var colli in App.CurrentDeliveryDataPackage.ScannedBarcodes)
             {
-                Colli.IsScanned = true;
+                colli.IsScanned = true;
             }
         }
         xBarcodes.ItemsSource = App.CurrentDeliveryDataPackage.ScannedBarcodes;

@@ -17,19 +17,19 @@ namespace ValleBex
 
         CancellationTokenSource animationCancellationTokenSource;
         private string _phoneNumber;
-        RouteStop _route;
+        RouteStop _routeStop;
 
-        protected virtual void OnBarcodesScanned(DeliveryPageEventArgs e)
+        protected virtual void OnDeliveryPageClosed(DeliveryPageEventArgs e)
         {
             DeliveryPageClosed?.Invoke(this, e);
         }
 
-        public DeliveryPage(RouteStop route)
+        public DeliveryPage(RouteStop routeStop)
         {
             On<iOS>().SetUseSafeArea(true);
             InitializeComponent();
-            _route = route;
-            App.CurrentDeliveryDataPackage = new DeliveryDataPackage(route);
+            _routeStop = routeStop;
+            App.CurrentDeliveryDataPackage = new DeliveryDataPackage(routeStop);
             App.CurrentDeliveryDataPackage.ScannedBarcodes = RouteHelper.GetColli(App.CurrentDeliveryDataPackage.RouteStop);
             BindingContext = App.CurrentDeliveryDataPackage.RouteStop;
             xOpenGmapsBtn.Clicked += XOpenGmapsBtn_Clicked;
@@ -240,7 +240,7 @@ namespace ValleBex
             {
                 try
                 {
-                    var comments = await RouteHelper.GetComments(_route);
+                    var comments = await RouteHelper.GetComments(_routeStop);
                     xComments.Text = $"Beskeder fra kontoret " + $"({comments.Count()})";
                 }
                 catch (NoNetworkException)

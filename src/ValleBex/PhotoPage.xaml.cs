@@ -117,8 +117,8 @@ public partial class PhotoPage : ContentPage
         photoGrid.Children.Clear();
         photoGrid.RowDefinitions.Clear();
 
-        TapGestureRecognizer tapShowPictureGesturer = new();
-        tapShowPictureGesturer.Tapped += TabShowPictureGesturer_Tapped;
+        TapGestureRecognizer tapShowPictureGesture = new();
+        tapShowPictureGesture.Tapped += ShowPictureGesture_Tapped;
 
         int cnt = 0;
         foreach (FileResult photo in _photos)
@@ -128,7 +128,7 @@ public partial class PhotoPage : ContentPage
             var stream = await photo.OpenReadAsync();
             imgCtrl.Source = ImageSource.FromStream(() => stream);
             imgCtrl.VerticalOptions = LayoutOptions.StartAndExpand;
-            imgCtrl.GestureRecognizers.Add(tapShowPictureGesturer);
+            imgCtrl.GestureRecognizers.Add(tapShowPictureGesture);
 
             var rowIndex = cnt / 2;
             imgCtrl.SetValue(Grid.RowProperty, rowIndex);
@@ -153,7 +153,7 @@ public partial class PhotoPage : ContentPage
         return true;
     }
 
-    async void TabShowPictureGesturer_Tapped(object sender, EventArgs e)
+    async void ShowPictureGesture_Tapped(object sender, EventArgs e)
     {
         ChosenPhoto = sender as Image;
         int photoIndex = Convert.ToInt16(ChosenPhoto.StyleId);

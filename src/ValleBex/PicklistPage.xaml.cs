@@ -68,14 +68,14 @@ public partial class PicklistPage : ContentPage
 
     private async void picklistView_ItemTapped(object sender, EventArgs e)
     {
-        var pivm = (e as TappedEventArgs).Parameter as Plukliste;
+        var pluklisteItem = (e as TappedEventArgs).Parameter as Plukliste;
         
         var action = await DisplayActionSheet("Vælg handling", "Annullér", null, "Mangler", "Emb. defekt");
 
         switch (action)
         {
             case "Mangler":
-                AdminConfirmPopup adminConfirmPage = new AdminConfirmPopup(pivm);
+                AdminConfirmPopup adminConfirmPage = new AdminConfirmPopup(pluklisteItem);
                 adminConfirmPage.AdminConfirmed += AdminConfirmPage_AdminConfirmed;
                 await MopupService.Instance.PushAsync(adminConfirmPage);
                 break;
@@ -89,10 +89,10 @@ public partial class PicklistPage : ContentPage
 
                 if (mediaFile != null)
                 {
-                    var blobUriResult = await PakkeHelper.UploadPhoto(pivm.ArtID, mediaFile);
+                    var blobUriResult = await PakkeHelper.UploadPhoto(pluklisteItem.ArtID, mediaFile);
                     // CODE 80 - Emballage defekt            
                     await PakkeHelper.InsertStatus(
-                        new DeliveryPakkeStatus(pivm.ArtID, "80", TELVIDEXHelper.SerializeDate(DateTime.Now),
+                        new DeliveryPakkeStatus(pluklisteItem.ArtID, "80", TELVIDEXHelper.SerializeDate(DateTime.Now),
                             string.Empty, string.Empty, Settings.Username, 1.ToString(), blobUriResult, System.IO.Path.GetFileName(blobUriResult), CurrentLocation.Latitude.ToString().Replace(",","."), CurrentLocation.Longitude.ToString().Replace(",","."), false));
                 }
                 break;
@@ -168,8 +168,8 @@ public partial class PicklistPage : ContentPage
     {
         try
         {
-            var pivm = (e as TappedEventArgs).Parameter as Plukliste;
-            pivm.HideDetails = await PluklisteHelper.UpdateHideDetails(pivm.ArtID, !pivm.HideDetails);
+            var pluklisteItem = (e as TappedEventArgs).Parameter as Plukliste;
+            pluklisteItem.HideDetails = await PluklisteHelper.UpdateHideDetails(pluklisteItem.ArtID, !pluklisteItem.HideDetails);
             await RefreshPlukliste();
             picklistView.ItemsSource = PluklisteData;
         }

@@ -219,11 +219,11 @@ public partial class RouteDetailsPage : ContentPage
     private async void OpenPluklisteButton_Clicked(object sender, EventArgs e)
     {
         PicklistPage picklistPage = new PicklistPage(RouteHelper.CurrentRoute);
-        picklistPage.PicklistClosed += Picklistpage_PicklistClosed;
+        picklistPage.PicklistClosed += PicklistPage_PicklistClosed;
         await Navigation.PushAsync(picklistPage);
     }
 
-    private void Picklistpage_PicklistClosed(object sender, EventArgs e)
+    private void PicklistPage_PicklistClosed(object sender, EventArgs e)
     {
         OpenPluklisteButton.Text = "Plukliste (afsluttet)";
     }

@@ -30,8 +30,8 @@ namespace ValleBex.Helper
                 
                 using (var sourceStream = await image.OpenReadAsync())
                 {
-                    IImage padlock1_cd = PlatformImage.FromStream(sourceStream);
-                    var resizedImage = padlock1_cd.Downsize(maxWidthOrHeight: 1280, disposeOriginal: true);
+                    IImage sourceImage = PlatformImage.FromStream(sourceStream);
+                    var resizedImage = sourceImage.Downsize(maxWidthOrHeight: 1280, disposeOriginal: true);
                     
                     using (FileStream localFileStream = File.Create(localFilePath))
                     {

@@ -27,13 +27,13 @@ public static class UserHelper
         {
             GenerateAndSaveBasicAuthHeader(username, password);
 
-            var mailUser = JsonConvert.DeserializeObject<User>(response.Content);
+            var user = JsonConvert.DeserializeObject<User>(response.Content);
 
             Settings.LoggedIn = true;
-            Settings.IsChauffeur = mailUser.Title != "Lager";
-            Settings.LicenseID = mailUser.LicenseID;
+            Settings.IsChauffeur = user.Title != "Lager";
+            Settings.LicenseID = user.LicenseID;
             Preferences.Set("username",username);
-            Settings.UserID = mailUser.ID;
+            Settings.UserID = user.ID;
             Settings.Username = username;
             Settings.Password = password;
 
@@ -63,9 +63,9 @@ public static class UserHelper
 
         if (response.StatusCode == HttpStatusCode.OK)
         {
-            var mailUser = JsonConvert.DeserializeObject<User>(response.Content);
+            var user = JsonConvert.DeserializeObject<User>(response.Content);
 
-            if (mailUser.Title == "Lager")
+            if (user.Title == "Lager")
             {
                 return true;
             }

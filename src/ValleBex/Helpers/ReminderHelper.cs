@@ -8,7 +8,7 @@ using Microsoft.Maui.Media;
 using Microsoft.Maui.Networking;
 using Plugin.LocalNotification;
 
-namespace FitnessIn12Weeks.Helpers
+namespace ValleBex.Helpers
 {
     public static class ReminderHelper
     {
