@@ -23,8 +23,7 @@ public partial class PausePage : ContentPage
         ShowSaveButton = false;
         this.BindingContext = this;
 
-        Microsoft.Maui.Controls.Page page = this;
-        page.On<iOS>().SetUseSafeArea(true);
+        On<iOS>().SetUseSafeArea(true);
     }
 
     protected override void OnApplyTemplate()

@@ -130,8 +130,6 @@ public partial class RouteOverviewPage : ContentPage
         }
         catch (Exception ec) when (ec is not NoNetworkException)
         {
-            Dictionary<string, string> error = new Dictionary<string, string>();
-            error.Add("Exception", ec.Message);
             await DisplayAlert("Fejl", ec.Message, "OK");
         }
     }

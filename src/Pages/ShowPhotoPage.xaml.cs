@@ -24,8 +24,7 @@ public partial class ShowPhotoPage : ContentPage
     {
         base.OnAppearing();
 
-        var data = await _fileResult.OpenReadAsync();
-        var stream = data;
+        var stream = await _fileResult.OpenReadAsync();
         imgControl.Source = ImageSource.FromStream(() => stream);
         await imgControl.RotateTo(90, 250, Easing.CubicIn);
 

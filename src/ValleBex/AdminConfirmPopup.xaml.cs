@@ -21,13 +21,13 @@ namespace ValleBex
         public AdminConfirmPopup()
         {
             InitializeComponent();
-            lblConfirmText.Text = $"{"Bekræft at alt er OK."}";
+            lblConfirmText.Text = "Bekræft at alt er OK.";
         }
         public AdminConfirmPopup(Plukliste plukliste)
         {
             InitializeComponent();
             _plukliste = plukliste;
-            lblConfirmText.Text = $"{"Bekræft at pakken "}{plukliste.ArtID}{" mangler."}";
+            lblConfirmText.Text = $"Bekræft at pakken {plukliste.ArtID} mangler.";
         }
 
         private async void btnCancel_Clicked(object sender, EventArgs e)
@@ -44,7 +44,7 @@ namespace ValleBex
             }
             else
             {
-                await DisplayAlert($"{"Fejl"}",$"{"Login er ikke gyldigt"}", $"{"OK"}");
+                await DisplayAlert("Fejl", "Login er ikke gyldigt", "OK");
             }
         }
     }

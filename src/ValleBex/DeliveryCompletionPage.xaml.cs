@@ -200,8 +200,6 @@ public partial class DeliveryCompletionPage : ContentPage
 
     private void SignaturePage_Signed(object sender, SignedEventargs e)
     {
-        var package = App.CurrentDeliveryDataPackage;
-        
     }
 
     public async void btnComplete_Clicked(object sender, EventArgs e)
@@ -239,7 +237,6 @@ public partial class DeliveryCompletionPage : ContentPage
                             codeOK = "19";
                         }
                     }
-                    StatusModal sPage = new StatusModal();
                     MessagingCenter.Send<DeliveryCompletionPage, string>(this, "UpdateStatus", "Opdaterer data på leveringen...");
                     await Navigation.PushModalAsync(new StatusModal(), true);
                     if (string.IsNullOrEmpty(App.CurrentDeliveryDataPackage.Latitude) || string.IsNullOrEmpty(App.CurrentDeliveryDataPackage.Longitude))

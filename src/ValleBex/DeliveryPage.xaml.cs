@@ -39,7 +39,6 @@ namespace ValleBex
         {
             base.OnAppearing();
 
-            var isConnected = Connectivity.NetworkAccess;
             IsBusy = false;
 
             imgNotApproved.IsVisible = App.CurrentDeliveryDataPackage.RouteStop.IsOpen;

@@ -136,7 +136,7 @@ public partial class PicklistPage : ContentPage
             }
         }
         
-        App.Route.LaveringsStatus = 5;
+        App.Route.LaveringsStatus = (int)RouteStatus.AFSLUT;
         
         await Navigation.PopAsync(true);
     }

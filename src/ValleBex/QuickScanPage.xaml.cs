@@ -109,7 +109,7 @@ public partial class QuickScanPage : ContentPage
                     location = new Location(0, 0);
                 }
 
-                await Helper.PakkeHelper.InsertStatus(new DeliveryPakkeStatus(CurrentDelivery.PakkeId, "91",Helper.TELVIDEXHelper.SerializeDate(DateTime.Now),string.Empty,string.Empty,Data.Settings.Username, ((int)0).ToString(),string.Empty,string.Empty,
+                await Helper.PakkeHelper.InsertStatus(new DeliveryPakkeStatus(CurrentDelivery.PakkeId, "91",Helper.TELVIDEXHelper.SerializeDate(DateTime.Now),string.Empty,string.Empty,Data.Settings.Username, 0.ToString(),string.Empty,string.Empty,
                   location.Latitude.ToString().Replace(",", "."), location.Longitude.ToString().Replace(",", "."),true));
             }
             catch(Exception fail)
@@ -210,7 +210,7 @@ public partial class QuickScanPage : ContentPage
             {
                 var filePath = await Helper.PakkeHelper.UploadPhoto(CurrentDelivery.PakkeId, photo);
 
-                await Helper.PakkeHelper.InsertStatus(new DeliveryPakkeStatus(CurrentDelivery.PakkeId, "80", Helper.TELVIDEXHelper.SerializeDate(DateTime.Now), string.Empty, string.Empty, Data.Settings.Username, ((int)1).ToString(), filePath, System.IO.Path.GetFileName(filePath),
+                await Helper.PakkeHelper.InsertStatus(new DeliveryPakkeStatus(CurrentDelivery.PakkeId, "80", Helper.TELVIDEXHelper.SerializeDate(DateTime.Now), string.Empty, string.Empty, Data.Settings.Username, 1.ToString(), filePath, System.IO.Path.GetFileName(filePath),
                     location.Latitude.ToString().Replace(",", "."), location.Longitude.ToString().Replace(",", "."), false));
             }
         }

@@ -105,8 +105,6 @@ namespace ValleBex
 
             if (delivery.Photos != null)
             {
-              var count = delivery.Photos.Count;
-              var cnt = 1;
               foreach (var p in delivery.Photos)
               {
                 if (Connectivity.NetworkAccess == NetworkAccess.None)
@@ -115,7 +113,6 @@ namespace ValleBex
                   throw new NoNetworkException();
                 }
 
-                cnt++;                
                 var completeUrl = await PakkeHelper.UploadPhoto(delivery.RouteStop.DeliveryID, p);
                 foreach(var c in collis)
                 {
