@@ -37,7 +37,7 @@ public static class SMSHelper
 
     }
 
-    public static bool UpdateSMS(SMSModel routeStop)
+    public static bool UpdateSMS(SMSModel smsModel)
     {
         var client = new RestClient(ApiModel.URI);
 
@@ -49,7 +49,7 @@ public static class SMSHelper
         var request = new RestSharp.RestRequest("DeliveryHeader/SendSMSAndUpdate", Method.Post);
         request.AddHeader("Authorization", Settings.BasicAuthHeader);
 
-        var body = JsonConvert.SerializeObject(routeStop);
+        var body = JsonConvert.SerializeObject(smsModel);
 
         request.AddParameter("application/json", body, ParameterType.RequestBody);
         var response = client.Execute(request);
@@ -67,7 +67,6 @@ public static class SMSHelper
 
         var request = new RestSharp.RestRequest($"DeliveryHeader/UpdateAdviseringTime?deliveryId={deliveryId}", Method.Get);
 
-        var basicAuthHeader = Microsoft.Maui.Storage.Preferences.Get("basicAuthHeader", String.Empty);
         request.AddHeader("Authorization", Settings.BasicAuthHeader);
 
         var response = client.Execute(request);
