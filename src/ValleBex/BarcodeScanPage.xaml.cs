@@ -84,7 +84,7 @@ public partial class BarcodeScanPage : ContentPage
         return stream;
     }
 
-    private void CompleteScan(string result)
+    private async void CompleteScan(string result)
     {
         if (result.ToLower() == _lastScannedBarcode)
         {
@@ -120,8 +120,8 @@ public partial class BarcodeScanPage : ContentPage
             try
             {
                 Vibration.Vibrate();
-                Thread.Sleep(500);
-                Thread.Sleep(500);
+                await Task.Delay(500);
+                await Task.Delay(500);
             }
             catch (FeatureNotSupportedException)
             {
@@ -140,9 +140,9 @@ public partial class BarcodeScanPage : ContentPage
             try
             {
                 Vibration.Vibrate();
-                Device.BeginInvokeOnMainThread(() =>
+                Device.BeginInvokeOnMainThread(async () =>
                 {
-                    Thread.Sleep(500);
+                    await Task.Delay(500);
                 });
             }
             catch (FeatureNotSupportedException fnsEx)

@@ -310,9 +310,9 @@ public partial class DeliveryCompletionPage : ContentPage
                     if (statusSentToServer == false)
                     {
 
-                        foreach (var col in collis)
+                        foreach (var col in collis.Where(c => c.IsScanned))
                         {
-                          await PakkeHelper.InsertStatus(new DeliveryPakkeStatus(col.Barcode, App.CurrentDeliveryDataPackage.SelectedEvent.ID.ToString(), TELVIDEXHelper.SerializeDate(DateTime.Now), App.CurrentDeliveryDataPackage.Comment, App.CurrentDeliveryDataPackage.SignatureName, Settings.Username, "0", string.Empty, string.Empty, App.CurrentDeliveryDataPackage.Latitude.Replace(",", "."), App.CurrentDeliveryDataPackage.Longitude.Replace(",", "."),col.ManuelRegistrering));
+                          await PakkeHelper.InsertStatus(new DeliveryPakkeStatus(col.Barcode, codeOK, TELVIDEXHelper.SerializeDate(DateTime.Now), App.CurrentDeliveryDataPackage.Comment, App.CurrentDeliveryDataPackage.SignatureName, Settings.Username, "0", string.Empty, string.Empty, App.CurrentDeliveryDataPackage.Latitude.Replace(",", "."), App.CurrentDeliveryDataPackage.Longitude.Replace(",", "."),col.ManuelRegistrering));
                         }
                     }
 

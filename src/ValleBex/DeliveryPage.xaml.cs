@@ -95,6 +95,8 @@ namespace ValleBex
             if (String.IsNullOrEmpty(map) && buttonsArray.Count > 1)
             {
                 map = await DisplayActionNavigationChoices(buttonsArray);
+                if (map == null)
+                    return;
             }
 
             switch (map)
@@ -142,13 +144,15 @@ namespace ValleBex
             }
             catch (Exception ex)
             {
-
+                await DisplayAlert(" ", "Kan ikke åbne kortet.", "Ok");
             }
         }
 
         private async Task<string> DisplayActionNavigationChoices(List<string> buttonsArray)
         {
             string action = await DisplayActionSheet("Vælg din foretrukne navigations app", "Annullér", "Annullér", buttonsArray.ToArray());
+            if (!buttonsArray.Contains(action))
+                return null;
             await SecureStorage.Default.SetAsync("MapApp", action);
             return action;
         }

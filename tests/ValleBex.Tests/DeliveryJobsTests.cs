@@ -105,14 +105,17 @@ public class DeliveryJobsTests
 		Assert.Matches("\\[0\\] \"1\" .*approved_circle", Tail(screen, "== RouteDetailsPage"));
 	}
 
-	[Fact]
-	public async Task A_package_marked_damaged_sends_80_with_its_photo_and_19_instead_of_20_for_the_scanned_ones()
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)] // with neither photos nor a signature, the status goes out on its own
+	public async Task A_package_marked_damaged_sends_80_with_its_photo_and_19_instead_of_20_for_the_scanned_ones(bool signed)
 	{
 		await using var run = await Start();
+		lock (run.State.Lock) run.State.Statuses.First(s => s.ID == 20).RequireSignature = signed;
 
 		run.Run(Open("Peter Nielsen", new[] { "tap btnCompleteDelivery" }.Concat(Event(0))
 			.Concat(new[] { "tap scanBarcode", "scan P100301", "scan P100303", "tap \"P100301\"", "Emb. defekt", PhoneRun.Picture(), "tap btnGoBack", "ok" })
-			.Concat(Sign("Peter")).Concat(new[] { "tap btnComplete", "ok" }).ToArray()));
+			.Concat(signed ? Sign("Peter") : Array.Empty<string>()).Concat(new[] { "tap btnComplete", "ok" }).ToArray()));
 
 		Assert.Equal(new[] { ("P100301", 80), ("P100301", 19), ("P100303", 19) }, Statuses(run));
 		lock (run.State.Lock)

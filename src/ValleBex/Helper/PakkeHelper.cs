@@ -31,17 +31,18 @@ namespace ValleBex.Helper
                 using (var sourceStream = await image.OpenReadAsync())
                 {
                     IImage sourceImage = PlatformImage.FromStream(sourceStream);
-                    var resizedImage = sourceImage.Downsize(maxWidthOrHeight: 1280, disposeOriginal: true);
+                    using var resizedImage = sourceImage.Downsize(maxWidthOrHeight: 1280, disposeOriginal: true);
                     
                     using (FileStream localFileStream = File.Create(localFilePath))
+                    using (var resizedStream = resizedImage.AsStream(ImageFormat.Jpeg))
                     {
-                        await resizedImage.AsStream(ImageFormat.Jpeg).CopyToAsync(localFileStream);
+                        await resizedStream.CopyToAsync(localFileStream);
                         double mb_size = localFileStream.Length / 1048576.0; // that is in megabytes
                         Console.WriteLine($"Image size: {mb_size:F2} MB");
                     }
                 }
 
-                var client = new RestClient(ApiModel.URI);
+                using var client = new RestClient(ApiModel.URI);
                 var request = new RestRequest("Pakke/UploadFile/", Method.Post);
                 request.AddFile(image.FileName, localFilePath);
                 request.AddParameter("deliveryId", deliveryId);
@@ -69,7 +70,7 @@ namespace ValleBex.Helper
             }
             try
             {
-                var client = new RestClient(ApiModel.URI);
+                using var client = new RestClient(ApiModel.URI);
                 var request = new RestRequest("Pakke/UploadFile/", Method.Post);
                 string localPath = Path.Combine(FileSystem.CacheDirectory, deliveryId + SignatureFileName);
                 request.AddFile(SignatureFileName, localPath);
@@ -98,7 +99,7 @@ namespace ValleBex.Helper
             }
             try
             {
-                var client = new RestClient(ApiModel.URI);
+                using var client = new RestClient(ApiModel.URI);
                 var request = new RestRequest("v1/pakkestatus/insert", Method.Post);
                 request.AddHeader("Authorization", Data.Settings.BasicAuthHeader);
                 request.AddHeader("Content-Type", "application/json");
@@ -127,7 +128,7 @@ namespace ValleBex.Helper
             {
                 throw new NoNetworkException();
             }
-            var client = new RestClient(ApiModel.URI);
+            using var client = new RestClient(ApiModel.URI);
             var request = new RestRequest("Delivery/Update/", Method.Put);
             request.AddHeader("Authorization", Data.Settings.BasicAuthHeader);
             request.AddHeader("Content-Type", "application/json");

@@ -18,7 +18,7 @@ public static class SMSHelper
             throw new NoNetworkException();
         }
 
-        if (!mobile.StartsWith("45"))
+        if (!mobile.StartsWith("45") || mobile.Length == 8)
         {
             mobile = "45" + mobile;
         }
@@ -28,7 +28,7 @@ public static class SMSHelper
         message += "&utf8=1";
 
         var resource = $"sms/?username=YOUR_SMS_USERNAME&password=YOUR_SMS_PASSWORD&recipient=+{mobile}&from=TELVIDEX&message={message}";
-        var client = new RestClient("https://www.cpsms.dk/");
+        using var client = new RestClient("https://www.cpsms.dk/");
         var request = new RestRequest(resource, Method.Get);
 
         var response = client.Execute(request);
@@ -39,7 +39,7 @@ public static class SMSHelper
 
     public static bool UpdateSMS(SMSModel smsModel)
     {
-        var client = new RestClient(ApiModel.URI);
+        using var client = new RestClient(ApiModel.URI);
 
         if (Microsoft.Maui.Networking.Connectivity.NetworkAccess == NetworkAccess.None)
         {
@@ -63,7 +63,7 @@ public static class SMSHelper
         {
             throw new NoNetworkException();
         }
-        var client = new RestClient(ApiModel.URI);
+        using var client = new RestClient(ApiModel.URI);
 
         var request = new RestSharp.RestRequest($"DeliveryHeader/UpdateAdviseringTime?deliveryId={deliveryId}", Method.Get);
 
