@@ -26,6 +26,9 @@ public partial class DLScannerPage : ContentPage
         get;set;
     }
 
+    private IAudioPlayer player;
+    private Stream beepStream;
+
     public DLScannerPage(DLScanType dlscantype)
     {
         InitializeComponent();
@@ -209,7 +212,7 @@ public partial class DLScannerPage : ContentPage
                 // Hvis vi er det andet en ankomst scanninge i for dato - så er det en udkørt pakke.
                 if (this.DLScanType != default(DLScanType) && this.DLScanType != DLScanType.Damage && this.DLScanType != DLScanType.Receive)
                 {
-                    if (location == null)
+                    if (location.Latitude == 0 && location.Longitude == 0)
                     {
                         await this.DisplayAlert("Fejl", "Der er ingen adgang til din placering. Dette er nødvendigt før at pakkens status kan opdateres.", "OK");
                     }
@@ -293,7 +296,10 @@ public partial class DLScannerPage : ContentPage
             this.txtBarcode.SelectionLength = (txtBarcode.Text != null ? txtBarcode.Text.Length : 0);
 
             // Tjek om der er lavet fejl under vejen!
-            var player = AudioManager.Current.CreatePlayer(await FileSystem.OpenAppPackageFileAsync("beep.mp3"));
+            player?.Dispose();
+            beepStream?.Dispose();
+            beepStream = await FileSystem.OpenAppPackageFileAsync("beep.mp3");
+            player = AudioManager.Current.CreatePlayer(beepStream);
             player.Play();
             this.debugInfo.IsVisible = !String.IsNullOrEmpty(this.lblDebugInfo.Text);
         }
@@ -387,7 +393,7 @@ public partial class DLScannerPage : ContentPage
             hub = 62;
         }
 
-        Model.DeliveryHeader? header = await DeliveryHelper.GetHeaderFromPakkeId(txtBarcode.Text);
+        Model.DeliveryHeader? header = await DeliveryHelper.GetHeaderFromPakkeId(CurrentDelivery.PakkeId);
         if (header == null)
         {
             return;

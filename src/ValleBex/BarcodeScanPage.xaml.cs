@@ -24,6 +24,8 @@ public partial class BarcodeScanPage : ContentPage
         BarcodesScanned?.Invoke(this, e);
     }
     private string _lastScannedBarcode = string.Empty;
+    private Plugin.Maui.Audio.IAudioPlayer player;
+    private Stream beepStream;
 
     public BarcodeScanPage()
     {
@@ -67,8 +69,10 @@ public partial class BarcodeScanPage : ContentPage
             CompleteScan(e.Results.FirstOrDefault().Value);
 
             var audioManager = Plugin.Maui.Audio.AudioManager.Current;
-            var stream = await FileSystem.OpenAppPackageFileAsync("beep.mp3");
-            var player = audioManager.CreatePlayer(stream);
+            player?.Dispose();
+            beepStream?.Dispose();
+            beepStream = await FileSystem.OpenAppPackageFileAsync("beep.mp3");
+            player = audioManager.CreatePlayer(beepStream);
             player.Play();
 
             Camera.IsDetecting = true;

@@ -16,6 +16,9 @@ public partial class QuickScanPage : ContentPage
 
     public Delivery CurrentDelivery { get; set; }
 
+    private IAudioPlayer audioPlayer;
+    private Stream beepStream;
+
 
     public QuickScanPage()
 	{
@@ -58,7 +61,10 @@ public partial class QuickScanPage : ContentPage
 
             await Task.Delay(TimeSpan.FromSeconds(1));
             IAudioManager audioManager = AudioManager.Current;
-            var audioPlayer = audioManager.CreatePlayer(await FileSystem.OpenAppPackageFileAsync("beep.mp3"));
+            audioPlayer?.Dispose();
+            beepStream?.Dispose();
+            beepStream = await FileSystem.OpenAppPackageFileAsync("beep.mp3");
+            audioPlayer = audioManager.CreatePlayer(beepStream);
             audioPlayer.Play();
             Vibration.Default.Vibrate();
             Camera.IsDetecting = true;
@@ -78,6 +84,11 @@ public partial class QuickScanPage : ContentPage
         catch (NoNetworkException)
         {
             await DisplayAlert("", "Ingen forbindelse til internettet", "OK");
+            return;
+        }
+        catch (Exception ex)
+        {
+            await DisplayAlert("Fejl", ex.Message, "OK");
             return;
         }
         
@@ -245,7 +256,7 @@ public partial class QuickScanPage : ContentPage
     private void SetScannerControls()
     {
         cameraView.IsVisible = !chkUseExternalScanner.IsChecked;
-        Camera.IsDetecting = Camera.IsVisible;
+        Camera.IsDetecting = cameraView.IsVisible;
         
         stackBarcode.IsVisible = chkUseExternalScanner.IsChecked;
         if (chkUseExternalScanner.IsChecked)

@@ -28,15 +28,17 @@ public class LookupAndWarehouseTests
 	[Fact]
 	public async Task A_looked_up_package_shows_its_delivery_is_marked_91_and_its_weight_volume_and_damage_reach_the_server()
 	{
-		await using var run = await PhoneRun.StartAsync();
+		await using var run = await PhoneRun.StartAsync(FailOnce("getdelivery"));
 
-		var screen = run.Run([.. Login("kurt"), "tap btnQuickScan", "deny LocationWhenInUse", "scan P110101", "allow LocationWhenInUse", "scan P110201",
+		var screen = run.Run([.. Login("kurt"), "tap btnQuickScan", "scan P110301", "ok", "deny LocationWhenInUse", "scan P110101", "allow LocationWhenInUse", "scan P110201",
 			"tap lblWeight", "type txtValue tolv", "tap btnSave", "ok", "type txtValue 12", "tap btnSave",
 			"tap lblVolume", "type txtValue 2", "tap btnSave",
 			"deny Camera", "tap scanDamagedButton", "Ok", "allow Camera", "tap scanDamagedButton", PhoneRun.Picture(),
 			"network off", "tap lblWeight", "type txtValue 3", "tap btnSave", "ok", "tap txtBarcode", "scan P110301", "ok", "network on",
 			"tap txtBarcode", "scan UKENDT"]);
 
+		Assert.Contains("? alert: Fejl / Pakken kunne ikke hentes.", After(screen, "scan P110301"));
+		Assert.DoesNotContain("PAKKE IKKE FUNDET", After(screen, "scan P110301"));
 		Assert.Contains("lblRouteRef: \"Rute 12 Holbæk\"", After(screen, "scan P110101"));
 		Assert.Contains("? alert: Tilladelse mangler", After(screen, "tap scanDamagedButton"));
 		var offline = Tail(screen, "> network off");
@@ -62,17 +64,20 @@ public class LookupAndWarehouseTests
 	[Fact]
 	public async Task Warehouse_scans_look_up_return_send_under_way_and_damage_check_the_hub_and_remeasure()
 	{
-		await using var run = await PhoneRun.StartAsync();
+		await using var run = await PhoneRun.StartAsync(FailOnce("getdelivery"));
 		var photo = PhoneRun.Picture();
 
 		var screen = run.Run([.. Login("lager"),
-			"tap btnLookUp", "tap txtBarcode", "scan P100101", "scan P200101", "ok", "scan UKENDT", "tap \"Tilbage\"",
-			"tap btnScanReturn", "tap txtBarcode", "scan P100201", "tap \"Tilbage\"",
+			"tap btnLookUp", "tap txtBarcode", "scan P110301", "ok", "scan P100101", "scan P200101", "ok", "scan UKENDT", "tap \"Tilbage\"",
+			"tap btnScanReturn", "tap txtBarcode", "location none", "scan P100201", "ok", "location 55.6761 12.5683", "scan P100201", "tap \"Tilbage\"",
 			"tap btnRunningScan", "tap txtBarcode", "scan P100301", "tap \"Tilbage\"",
-			"tap btnScanDamaged", "tap txtBarcode", "scan P110301", "Knust hjørne", photo,
+			"tap btnScanDamaged", "tap txtBarcode", "scan P110301", "Knust hjørne", photo, "type txtBarcode P100101",
 			"tap lblWeight", "type txtValue 5", "tap btnSave", "tap lblVolume", "type txtValue 1", "tap btnSave",
 			"network off", "tap lblWeight", "type txtValue 9", "tap btnSave", "ok", "tap txtBarcode", "scan P110301", "ok"]);
 
+		Assert.Contains("? alert: Fejl / Pakken kunne ikke hentes.", After(screen, "scan P110301"));
+		Assert.DoesNotContain("IKKE FUNDET", After(screen, "scan P110301"));
+		Assert.Contains("? alert: Fejl / Der er ingen adgang til din placering.", After(screen, "scan P100201"));
 		var lookup = After(screen, "scan P100101");
 		Assert.Contains("lblRouteRef: \"Rute 11 Holbæk\"", lookup);
 		Assert.Contains("lblWeight: \"48,5000 Kg\"", lookup);

@@ -11,12 +11,12 @@ namespace ValleBex.Helper
         {
             try
             {
-                var client = new RestClient(ApiModel.URI);
+                using var client = new RestClient(ApiModel.URI);
                 var json = Newtonsoft.Json.JsonConvert.SerializeObject(deliveryHeader);
                 var request = new RestRequest("DeliveryHeader/UpdateHubAndRemark", Method.Post).AddBody(json);
 
                 request.AddHeader("Authorization", Data.Settings.BasicAuthHeader);
-                if (client.Execute(request).StatusCode == HttpStatusCode.OK)
+                if ((await client.ExecuteAsync(request)).StatusCode == HttpStatusCode.OK)
                 {
                     return true;
                 }
@@ -36,10 +36,10 @@ namespace ValleBex.Helper
             }
             try
             {
-                var deliveryClient = new RestClient(ApiModel.URI);
+                using var deliveryClient = new RestClient(ApiModel.URI);
                 var deliveryRequest = new RestRequest("delivery/getdelivery?pakke_id=" + pakke_id, Method.Get);
                 deliveryRequest.AddHeader("Authorization", Data.Settings.BasicAuthHeader);
-                var response = deliveryClient.Execute(deliveryRequest);
+                var response = await deliveryClient.ExecuteAsync(deliveryRequest);
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
                     Delivery delivery = Newtonsoft.Json.JsonConvert.DeserializeObject<Delivery>(response.Content);
@@ -49,9 +49,14 @@ namespace ValleBex.Helper
                     }
                     return delivery;                    
                 }
+                if (response.StatusCode != HttpStatusCode.NotFound)
+                {
+                    response.ThrowIfError();
+                }
             }
-            catch
+            catch (Exception ex)
             {
+                throw new Exception("Pakken kunne ikke hentes. " + ex.Message, ex);
             }
             return null;
         }
@@ -60,7 +65,7 @@ namespace ValleBex.Helper
 
         public static async Task<DeliveryHeader> GetHeaderFromPakkeId(string pakkeId)
         {
-            var client = new RestClient(ApiModel.URI);
+            using var client = new RestClient(ApiModel.URI);
             var request = new RestRequest($"DeliveryHeader/GetHeaderFromPakkeId?pakkeId={pakkeId}", Method.Get);
             request.AddHeader("Authorization", Data.Settings.BasicAuthHeader);
             var response = await client.ExecuteAsync(request);

@@ -3,7 +3,7 @@ using Microsoft.Maui.TextDevice;
 
 namespace Plugin.Maui.Audio;
 
-public interface IAudioPlayer
+public interface IAudioPlayer : IDisposable
 {
 	void Play();
 }
@@ -26,5 +26,7 @@ public class AudioManager : IAudioManager
 	sealed class AudioPlayer : IAudioPlayer
 	{
 		public void Play() => Phone.Print("♪ sound");
+
+		public void Dispose() { }
 	}
 }

@@ -19,7 +19,7 @@ namespace ValleBex.Platforms.Android
 
         protected override void OnDetached()
         {
-
+            ((EditText)Control).FocusChange -= EditText_FocusChange;
         }
 
         private async void EditText_FocusChange(object sender, global::Android.Views.View.FocusChangeEventArgs e)
