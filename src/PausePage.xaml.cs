@@ -31,8 +31,9 @@ public partial class PausePage : ContentPage
         base.OnApplyTemplate();
         ((Label)GetTemplateChild("lblUserName")).Text = Preferences.Get("username", "(ukendt)");
         Image imgConnectionStatus = (Image)GetTemplateChild("imgConnectionStatus");
-        MessagingCenter.Subscribe<MainPage, string>(this, "ConnectionStatusChanged", (sender, networkAccess) =>
+        Loaded += (s, e) => MessagingCenter.Subscribe<MainPage, string>(this, "ConnectionStatusChanged", (sender, networkAccess) =>
             imgConnectionStatus.Source = networkAccess == NetworkAccess.None.ToString() ? "not_connected" : "connected");
+        Unloaded += (s, e) => MessagingCenter.Unsubscribe<MainPage, string>(this, "ConnectionStatusChanged");
     }
 
     protected override async void OnAppearing()

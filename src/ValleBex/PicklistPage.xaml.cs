@@ -101,6 +101,12 @@ public partial class PicklistPage : ContentPage
 
     private async void AdminConfirmPage_ListCompleted(object sender, PluklisteEventArgs e)
     {
+        if (!await PermissionHelper.Location())
+        {
+            await DisplayAlert("Tilladelse mangler", "Du skal give tilladelse til at vi må bruge din GPS Location", "Ok");
+            return;
+        }
+
         if (!await PluklisteHelper.Close(CurrentRoute.ActualRouteID))
         {
             await DisplayAlert("Noget gik galt.", $"Pluklisten kunne ikke afsluttes.\n Prøv igen!", "Ok");
@@ -110,12 +116,6 @@ public partial class PicklistPage : ContentPage
         OnPicklistClosed(new EventArgs());
         
         // 92 - Komplet
-        if (!await PermissionHelper.Location())
-        {
-            await DisplayAlert("Tilladelse mangler", "Du skal give tilladelse til at vi må bruge din GPS Location", "Ok");
-            return;
-        }
-
         Location myLocation = await Geolocation.GetLastKnownLocationAsync();
 
         if (myLocation == null)

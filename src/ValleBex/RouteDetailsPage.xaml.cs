@@ -31,7 +31,8 @@ public partial class RouteDetailsPage : ContentPage
         lblRouteName.Text = route.RouteRef;
         lblRouteName.IsVisible = false;
         Title = route.RouteRef;
-        Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
+        Loaded += (sender, e) => Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
+        Unloaded += (sender, e) => Connectivity.ConnectivityChanged -= Connectivity_ConnectivityChanged;
         LoadEventsAndRoutes = true;
 
         Microsoft.Maui.Controls.PlatformConfiguration.iOSSpecific.Page.SetUseSafeArea(On<iOS>(), true);
@@ -212,7 +213,7 @@ public partial class RouteDetailsPage : ContentPage
         }
         catch
         {
-
+            await DisplayAlert("Fejl", "Pausen kunne ikke åbnes.", "OK");
         }
     }
 

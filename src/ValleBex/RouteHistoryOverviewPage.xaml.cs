@@ -50,6 +50,10 @@ public partial class RouteHistoryOverviewPage : ContentPage
         {
             await DisplayAlert("", "Ingen forbindelse til internettet", "OK");
         }
+        catch (Exception ex)
+        {
+            await DisplayAlert("Fejl", ex.Message, "OK");
+        }
         finally
         {
             IsBusy = false;
@@ -73,6 +77,10 @@ public partial class RouteHistoryOverviewPage : ContentPage
         catch (NoNetworkException)
         {
             await DisplayAlert("", "Ingen forbindelse til internettet", "OK");
+        }
+        catch (Exception ex)
+        {
+            await DisplayAlert("Fejl", ex.Message, "OK");
         }
 
         IsBusy = false;

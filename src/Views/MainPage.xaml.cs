@@ -248,7 +248,9 @@ namespace ValleBex
           catch (JsonException jex)
           {
             Console.WriteLine("JsonException:" + jex.Message);
+            Settings.LoggedIn = false;
             IsBusy = false;
+            await DisplayAlert("Fejl", jex.Message, "OK");
           }
           catch (Exception ex)
           {

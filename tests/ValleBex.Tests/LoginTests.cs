@@ -90,7 +90,7 @@ public class LoginTests
 		// the headers of the pages left no longer follow the network
 		var handlers = (Delegate)typeof(Microsoft.Maui.Networking.Connectivity)
 			.GetField("ConnectivityChanged", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
-		Assert.DoesNotContain(handlers.GetInvocationList(), handler => handler.Target is HeaderControl);
+		Assert.DoesNotContain(handlers.GetInvocationList(), handler => handler.Target is HeaderControl or RouteDetailsPage);
 		Assert.StartsWith("== MainPage", run.Run("show"));
 	}
 
@@ -107,6 +107,10 @@ public class LoginTests
 		Assert.Contains("Image imgConnectionStatus: connected", Tail(screen, "> network on"));
 		Assert.Contains("? alert: Log af? / Er du sikker på at du vil logge af?", Tail(screen, "== PausePage"));
 		Assert.StartsWith("== MainPage", Tail(screen, "== "));
+		// the pause page left no longer follows the network
+		var subscriptions = (System.Collections.IEnumerable)typeof(Microsoft.Maui.Controls.MessagingCenter)
+			.GetField("subscriptions", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+		Assert.DoesNotContain(subscriptions.Cast<object>(), s => s.GetType().GetProperty("Subscriber").GetValue(s) is PausePage);
 		Assert.StartsWith("== MainPage", run.Run("show"));
 	}
 

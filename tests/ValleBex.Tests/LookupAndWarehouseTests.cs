@@ -9,10 +9,11 @@ public class LookupAndWarehouseTests
 	[Fact]
 	public async Task Route_history_lists_past_routes_newest_first_and_a_routes_stops_one_row_per_address()
 	{
-		await using var run = await PhoneRun.StartAsync();
+		await using var run = await PhoneRun.StartAsync(FailOnce("GetHistoricRoutes", skip: 1));
 
-		var screen = run.Run([.. Login("kurt"), "tap btnHistory", "item RouteListView 0", "back", "network off", "refresh RouteListView", "ok"]);
+		var screen = run.Run([.. Login("kurt"), "tap btnHistory", "item RouteListView 0", "back", "ok", "network off", "refresh RouteListView", "ok"]);
 
+		Assert.Contains("? alert: Fejl", After(screen, "back")); // a failed reload says so
 		var history = After(screen, "tap btnHistory");
 		Assert.Contains("ListView RouteListView: 2 items", history);
 		Assert.Contains($"[0] \"Rute 11 Holbæk\" | \"{Day(-1)}\"", history);
@@ -22,7 +23,7 @@ public class LookupAndWarehouseTests
 		Assert.Contains("ListView RouteListView: 2 items", stops);
 		Assert.Contains("[0] \"1\" | \"Bent Mikkelsen\" | \"Slotsvej 4\" | \"4300 Holbæk\"", stops);
 		Assert.Contains("[1] \"2\" | \"Anne Kjær\" | \"Stenhusvej 20\" | \"4300 Holbæk\"", stops);
-		Assert.Contains("? alert: Ingen forbindelse til internettet", After(screen, "refresh RouteListView"));
+		Assert.Contains("? alert: Ingen forbindelse til internettet", Tail(screen, "> network off"));
 	}
 
 	[Fact]

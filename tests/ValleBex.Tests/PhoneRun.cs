@@ -44,14 +44,14 @@ public sealed class PhoneRun : IAsyncDisposable
 		return output.ToString();
 	}
 
-	/// <summary>The first request whose path holds <paramref name="path"/> fails with 500, or, when the network drops, is
-	/// lost with the phone's network.</summary>
-	public static Func<HttpContext, bool> FailOnce(string path, bool networkDrops = false)
+	/// <summary>The first request whose path holds <paramref name="path"/> (after <paramref name="skip"/> such requests) fails
+	/// with 500, or, when the network drops, is lost with the phone's network.</summary>
+	public static Func<HttpContext, bool> FailOnce(string path, bool networkDrops = false, int skip = 0)
 	{
 		var failed = false;
 		return context =>
 		{
-			if (failed || !context.Request.Path.Value.Contains(path))
+			if (failed || !context.Request.Path.Value.Contains(path) || skip-- > 0)
 				return false;
 			failed = true;
 			if (networkDrops)

@@ -1,5 +1,6 @@
 using System.Text.RegularExpressions;
 using Api;
+using Microsoft.AspNetCore.Http;
 using Xunit;
 using static ValleBex.Tests.PhoneRun;
 
@@ -80,18 +81,38 @@ public class RouteJobsTests
 	}
 
 	[Fact]
-	public async Task Only_a_warehouse_user_with_a_password_of_five_or_more_characters_confirms_the_picklist()
+	public async Task Only_a_warehouse_user_with_a_password_of_five_or_more_characters_confirms_the_picklist_and_only_with_the_location_permission()
 	{
 		await using var run = await PhoneRun.StartAsync();
 		run.State.Users.Add(new UserRec { ID = 202, Username = "lg", Password = "lag1", Title = "Lager" });
 
 		var screen = run.Run(Kurt(new[] { "item RouteListView 0", "tap OpenPluklisteButton", "tap btnComplete", "tap btnConfirm", "ok" }
 			.Concat(Admin("kurt", "kurt123")).Append("ok")
-			.Concat(Admin("lg", "lag1")).Append("ok").ToArray()));
+			.Concat(Admin("lg", "lag1")).Append("ok")
+			.Append("deny LocationWhenInUse").Concat(Admin("lager", "lager123")).Append("Ok").ToArray()));
 
 		Assert.Equal(3, screen.Split("? alert: Fejl / Login er ikke gyldigt").Length - 1);
+		Assert.Contains("? alert: Tilladelse mangler", screen);
 		Assert.Equal(0, run.State.Route(5001).LaveringsStatus);
 		Assert.Empty(run.State.StatusLog);
+	}
+
+	[Fact]
+	public async Task With_the_routes_stops_gone_the_pause_button_says_the_pause_cannot_open()
+	{
+		var routeCalls = 0;
+		await using var run = await PhoneRun.StartAsync(context =>
+		{
+			if (!context.Request.Path.Value.EndsWith("Rute/Get") || ++routeCalls < 3)
+				return false;
+			context.Response.WriteAsync("[]").Wait();
+			return true;
+		});
+
+		var screen = run.Run(Kurt("item RouteListView 0", "tap btnOpenPausePage", "ok"));
+
+		Assert.Contains("? alert: Fejl / Pausen kunne ikke åbnes.", After(screen, "tap btnOpenPausePage"));
+		Assert.DoesNotContain("== PausePage", screen);
 	}
 
 	[Fact]

@@ -16,7 +16,7 @@ public static class PluklisteHelper
 
 		try
 		{
-			var client = new RestClient(ApiModel.URI);
+			using var client = new RestClient(ApiModel.URI);
 			var request = new RestRequest($"v2/plukliste/get?actualrouteId={actualRouteId}");
 			request.AddHeader("Authorization", Settings.BasicAuthHeader);
 			var response = await client.ExecuteAsync(request);
@@ -47,7 +47,7 @@ public static class PluklisteHelper
 	 
 	 	try
 	 	{
-	 		var client = new RestClient(ApiModel.URI);
+	 		using var client = new RestClient(ApiModel.URI);
 	 		var request = new RestRequest($"v2/plukliste/updateshowdetails?pakkeId={artID}&hideDetails={hideDetails}");
 	 		request.AddHeader("Authorization", Settings.BasicAuthHeader);
 	 		var response = await client.ExecuteAsync(request);
@@ -73,7 +73,7 @@ public static class PluklisteHelper
 	 
 		 try
 		 {
-			 var client = new RestClient(ApiModel.URI);
+			 using var client = new RestClient(ApiModel.URI);
 			 var request = new RestRequest($"v2/plukliste/close?actualrouteId={actualRouteId}&bruger={Settings.Username}");
 			 request.AddHeader("Authorization", Settings.BasicAuthHeader);
 			 var response = await client.ExecuteAsync(request);
@@ -100,7 +100,7 @@ public static class PluklisteHelper
 		 try
 		 {
 			 var url = ApiModel.URI;
-			 var client = new RestClient();
+			 using var client = new RestClient();
 	 
 			 var request = new RestRequest($"{url}v2/plukliste/getleveringsstatus?actualrouteId={actualRouteId}");
 			 request.AddHeader("Authorization", Settings.BasicAuthHeader);

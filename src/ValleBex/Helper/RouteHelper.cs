@@ -178,7 +178,7 @@ namespace ValleBex.Helper
         {
             if (Connectivity.NetworkAccess != NetworkAccess.None)
             {
-                var client = new RestClient(ApiModel.URI);
+                using var client = new RestClient(ApiModel.URI);
                 var request = new RestRequest("Rute/Get?username=" + Uri.EscapeDataString(Settings.Username) + "&password=" + Uri.EscapeDataString(TELVIDEXHelper.Hash(Settings.Password)));
 
                 var response = await client.ExecuteAsync(request);
@@ -199,7 +199,7 @@ namespace ValleBex.Helper
 
             try
             {
-                var client = new RestClient(ApiModel.URI);
+                using var client = new RestClient(ApiModel.URI);
                 var request = new RestRequest("historicroute/GetHistoricRoutes?userId=" + Settings.UserID.ToString());
                 request.AddHeader("Authorization", Settings.BasicAuthHeader);
                 var response = await client.ExecuteAsync(request);
@@ -209,10 +209,12 @@ namespace ValleBex.Helper
             catch (JsonException jex)
             {
                 Console.WriteLine("JsonException:" + jex.Message);
+                throw;
             }
             catch (Exception ex)
             {
                 Console.WriteLine("Exception:" + ex.Message);
+                throw;
             }
         }
 
@@ -221,7 +223,7 @@ namespace ValleBex.Helper
             if (Connectivity.NetworkAccess == NetworkAccess.None)
                 throw new NoNetworkException();
 
-            var client = new RestClient(ApiModel.URI);
+            using var client = new RestClient(ApiModel.URI);
             var request = new RestRequest("historicroute/GetHistoricRouteDetails?actualRouteid=" + actualRouteID.ToString());
             request.AddHeader("Authorization", Settings.BasicAuthHeader);
             var response = await client.ExecuteAsync(request);

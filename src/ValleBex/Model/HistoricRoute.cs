@@ -22,8 +22,7 @@ namespace ValleBex.Model
         {
             get
             {
-                Thread.CurrentThread.CurrentCulture = new CultureInfo("da-DK");
-                return DriveDate.ToLocalTime().ToShortDateString();
+                return DriveDate.ToLocalTime().ToString("d", new CultureInfo("da-DK"));
             }
         }
     }

@@ -25,8 +25,7 @@ namespace ValleBex.Model
         {
             get
             {
-                Thread.CurrentThread.CurrentCulture = new CultureInfo("da-DK");
-                return Date.ToLocalTime().ToShortDateString();
+                return Date.ToLocalTime().ToString("d", new CultureInfo("da-DK"));
             }
         }
         public string ZipCity { get { return DestZip + " " + DestCity; } }

@@ -16,24 +16,21 @@ namespace ValleBex.Model
         {
             get
             {
-                Thread.CurrentThread.CurrentCulture = new CultureInfo("da-DK");
-                return DeliveryDate.ToLocalTime().ToShortDateString();
+                return DeliveryDate.ToLocalTime().ToString("d", new CultureInfo("da-DK"));
             }
         }
         public string DanishStartTime
         {
             get
             {
-                Thread.CurrentThread.CurrentCulture = new CultureInfo("da-DK");
-                return StartTime.ToShortTimeString();
+                return StartTime.ToString("t", new CultureInfo("da-DK"));
             }
         }
         public string DanishEndTime
         {
             get
             {
-                Thread.CurrentThread.CurrentCulture = new CultureInfo("da-DK");
-                return EndTime.ToShortTimeString();
+                return EndTime.ToString("t", new CultureInfo("da-DK"));
             }
         }
         public int NumberOfStops { get; set; }

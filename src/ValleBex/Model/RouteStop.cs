@@ -188,19 +188,19 @@ namespace ValleBex.Model
         }
         public string WeightDanish
         {
-            get { System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("da-DK"); return Vægt.ToString("0.00") + " kg"; }
+            get { return Vægt.ToString("0.00", new System.Globalization.CultureInfo("da-DK")) + " kg"; }
         }
         public string VolumeDanish
         {
-            get { System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("da-DK"); return Volumen.ToString("0.00") + " m3"; }
+            get { return Volumen.ToString("0.00", new System.Globalization.CultureInfo("da-DK")) + " m3"; }
         }
         public string TotalWeightDanish
         {
-            get { System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("da-DK"); return TotalWeight.ToString("0.00") + " kg"; }
+            get { return TotalWeight.ToString("0.00", new System.Globalization.CultureInfo("da-DK")) + " kg"; }
         }
         public string TotalVolumeDanish
         {
-            get { System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("da-DK"); return TotalVolume.ToString("0.00") + " m3"; }
+            get { return TotalVolume.ToString("0.00", new System.Globalization.CultureInfo("da-DK")) + " m3"; }
         }
 
         public string DestFullAdr
